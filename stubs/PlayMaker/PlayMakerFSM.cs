@@ -1,0 +1,163 @@
+// Stands in for PlayMaker's PlayMakerFSM and Fsm: records the events an FSM gets, keeps its named variables,
+// maps events to methods through its `events` table ("Event=Method1,Method2") and runs FsmStateActions.
+using System.Collections.Generic;
+using UnityEngine;
+using HutongGames.PlayMaker;
+
+public class PlayMakerFSM : MonoBehaviour
+{
+    public static List<string> BroadcastLog = new List<string>();
+
+    public string FsmName;
+    public string[] events;
+    public List<string> ReceivedEvents = new List<string>();
+
+    private Fsm theFsm;
+    private List<FsmStateAction> theActions = new List<FsmStateAction>();
+
+    public Fsm Fsm
+    {
+        get
+        {
+            if (theFsm == null)
+            {
+                theFsm = new Fsm(this);
+            }
+            return theFsm;
+        }
+    }
+
+    public FsmVariables FsmVariables
+    {
+        get { return Fsm.Variables; }
+    }
+
+    public static void BroadcastEvent(string fsmEventName)
+    {
+        BroadcastLog.Add(fsmEventName);
+        foreach (PlayMakerFSM fsm in FindObjectsOfType<PlayMakerFSM>())
+        {
+            if (fsm != null)
+            {
+                fsm.SendEvent(fsmEventName);
+            }
+        }
+    }
+
+    public void SendEvent(string eventName)
+    {
+        ReceivedEvents.Add(eventName);
+        if (events == null)
+        {
+            return;
+        }
+        foreach (string entry in events)
+        {
+            int split = entry.IndexOf('=');
+            if (split < 0 || entry.Substring(0, split).Trim() != eventName)
+            {
+                continue;
+            }
+            foreach (string method in entry.Substring(split + 1).Split(','))
+            {
+                if (method.Trim().Length > 0)
+                {
+                    gameObject.SendMessageUpwards(method.Trim());
+                }
+            }
+        }
+    }
+
+    // Runs one action as a state would: OnEnter now, OnUpdate each frame until Finish(), then the FINISHED event.
+    public void RunAction(FsmStateAction action)
+    {
+        action.Init(Fsm);
+        action.OnEnter();
+        if (action.Finished)
+        {
+            SendEvent(FsmEvent.Finished.Name);
+        }
+        else
+        {
+            theActions.Add(action);
+        }
+    }
+
+    void Update()
+    {
+        foreach (FsmStateAction action in theActions.ToArray())
+        {
+            action.OnUpdate();
+            if (action.Finished)
+            {
+                theActions.Remove(action);
+                SendEvent(FsmEvent.Finished.Name);
+            }
+        }
+    }
+}
+
+namespace HutongGames.PlayMaker
+{
+    public class Fsm
+    {
+        public Fsm(PlayMakerFSM owner)
+        {
+            FsmComponent = owner;
+            Variables = new FsmVariables();
+        }
+
+        public PlayMakerFSM FsmComponent { get; private set; }
+        public MonoBehaviour Owner { get { return FsmComponent; } }
+        public GameObject GameObject { get { return FsmComponent.gameObject; } }
+        public string Name { get { return FsmComponent.FsmName; } }
+        public FsmVariables Variables { get; private set; }
+
+        public void Event(FsmEvent fsmEvent)
+        {
+            if (fsmEvent != null)
+            {
+                FsmComponent.SendEvent(fsmEvent.Name);
+            }
+        }
+
+        public void Event(string fsmEventName)
+        {
+            FsmComponent.SendEvent(fsmEventName);
+        }
+
+        public GameObject GetOwnerDefaultTarget(FsmOwnerDefault ownerDefault)
+        {
+            if (ownerDefault == null)
+            {
+                return null;
+            }
+            return ownerDefault.OwnerOption == OwnerDefaultOption.UseOwner ? GameObject : ownerDefault.GameObject.Value;
+        }
+    }
+
+    // The graph's variables are missing, so a variable asked for by name is made on first use.
+    public class FsmVariables
+    {
+        private Dictionary<string, NamedVariable> theVariables = new Dictionary<string, NamedVariable>();
+
+        public T Get<T>(string name) where T : NamedVariable, new()
+        {
+            NamedVariable v;
+            if (!theVariables.TryGetValue(name, out v))
+            {
+                v = new T { Name = name };
+                theVariables[name] = v;
+            }
+            return v as T;
+        }
+
+        public FsmInt GetFsmInt(string name) { return Get<FsmInt>(name); }
+        public FsmFloat GetFsmFloat(string name) { return Get<FsmFloat>(name); }
+        public FsmBool GetFsmBool(string name) { return Get<FsmBool>(name); }
+        public FsmString GetFsmString(string name) { return Get<FsmString>(name); }
+        public FsmGameObject GetFsmGameObject(string name) { return Get<FsmGameObject>(name); }
+        public FsmEnum GetFsmEnum(string name) { return Get<FsmEnum>(name); }
+        public FsmObject GetFsmObject(string name) { return Get<FsmObject>(name); }
+    }
+}

@@ -1,0 +1,150 @@
+// Stand-in for Unity's UnityEvent/UnityAction, EventSystems, SceneManagement and U2D sprite atlases (engine not available here).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> theListeners = new List<Delegate>();
+        public void RemoveAllListeners() { theListeners.Clear(); }
+        internal List<T> Listeners<T>() { return theListeners.Cast<T>().ToList(); }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { theListeners.Add(call); }
+        public void RemoveListener(UnityAction call) { theListeners.Remove(call); }
+        public void Invoke() { foreach (var a in Listeners<UnityAction>()) a(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { theListeners.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { theListeners.Remove(call); }
+        public void Invoke(T0 arg0) { foreach (var a in Listeners<UnityAction<T0>>()) a(arg0); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) { theListeners.Add(call); }
+        public void RemoveListener(UnityAction<T0, T1> call) { theListeners.Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1) { foreach (var a in Listeners<UnityAction<T0, T1>>()) a(arg0, arg1); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call) { theListeners.Add(call); }
+        public void RemoveListener(UnityAction<T0, T1, T2> call) { theListeners.Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var a in Listeners<UnityAction<T0, T1, T2>>()) a(arg0, arg1, arg2); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2, T3> call) { theListeners.Add(call); }
+        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { theListeners.Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (var a in Listeners<UnityAction<T0, T1, T2, T3>>()) a(arg0, arg1, arg2, arg3); }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() { return isActiveAndEnabled; }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem) { }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public Vector2 delta { get; set; }
+        public int pointerId { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public BaseRaycaster module;
+        public Vector2 screenPosition;
+        public Vector3 worldPosition;
+    }
+
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        static EventSystem theCurrent;
+        public static EventSystem current
+        {
+            get { return theCurrent != null ? theCurrent : (theCurrent = FindObjectOfType<EventSystem>()); }
+            set { theCurrent = value; }
+        }
+        // over any UI graphic that takes raycasts, at the mouse position
+        public bool IsPointerOverGameObject(int pointerId = -1)
+        {
+            var results = new List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
+            return results.Count > 0;
+        }
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (BaseRaycaster r in FindObjectsOfType<BaseRaycaster>().Where(r => r.enabled))
+                r.Raycast(eventData, raycastResults);
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        public string name { get; internal set; }
+    }
+
+    // One scene; LoadScene only records its name and raises sceneLoaded.
+    public static class SceneManager
+    {
+        internal static string theActive = "Main";
+        public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static Scene GetActiveScene() { return new Scene { name = theActive }; }
+        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            theActive = sceneName;
+            sceneLoaded?.Invoke(GetActiveScene(), mode);
+        }
+    }
+}
+
+namespace UnityEngine.U2D
+{
+    public class SpriteAtlas : Object
+    {
+        public Sprite GetSprite(string name) { return new Sprite { name = name }; }
+    }
+}

@@ -22,7 +22,7 @@ public class AchievementDescriptor {
     private readonly AchievementTrigger[] theTriggers;
     private CategoryId theCategoryId;
     
-    public AchievementDescriptor(int anAchievementId, CategoryId aCategoryId, int aRewardAmount, AchievementTrigger[] aTriggerList) {
+    public AchievementDescriptor(int anAchievementId, CategoryId aCategoryId, int aRewardAmount, params AchievementTrigger[] aTriggerList) {
         AchievementId = anAchievementId;
         theCategoryId = aCategoryId;
         RewardAmount = aRewardAmount;

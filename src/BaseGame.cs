@@ -718,7 +718,7 @@ public class BaseGame : MonoBehaviour
             UpdateInfo();
 
             TapAtPosition(cell.transform.position);
-            Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.ShortShock);
+            Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.Light);
         }
     }
 
@@ -772,7 +772,7 @@ public class BaseGame : MonoBehaviour
             // every particle burst of sparkles is accompanied by a vibration
             for (int i = 0; i < 3; i++)
             {
-                Singleton<Toolbox>.Shared.DelayedCallUnscaled(i * 0.2f, () => { Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.IntenseSmooth); });
+                Singleton<Toolbox>.Shared.DelayedCallUnscaled(i * 0.2f, () => { Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.Heavy); });
             }
         }
 
@@ -825,7 +825,7 @@ public class BaseGame : MonoBehaviour
                 if (justSolved)
                 {
                     Singleton<Toolbox>.Shared.Audio.Play("Solve");
-                    Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.ShortShock);
+                    Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.Light);
                 }
             }
             else

@@ -9,7 +9,7 @@ public class GameResultMemoryInfo : GameResultInfo
     public MemoryGame               GameData            { get { return theGameData as MemoryGame; } }
     public LevelPropertiesMemory    LevelProperties     { get { return GameData.levelProperties as LevelPropertiesMemory; } }
 
-    public void SetData(BaseGame gameData)
+    public override void SetData(BaseGame gameData)
     {
         base.SetData(gameData);
 

@@ -17,20 +17,20 @@ public static class InfoText
 
     public static bool isShowingInfo { get { return theBoxes.Count > 0; } }
 
-    public static InfoTextElement ShowAbove(string label, GameObject anchor, bool withPointer, float lifetime = 0f,
+    public static InfoTextElement ShowAbove(string label, GameObject anchor, bool withPointer = false, float lifeTime = 0f,
         float delay = 0f,
         UnityEngine.Events.UnityAction onShow = null, UnityEngine.Events.UnityAction onClose = null)
     {
         Vector2 uiPosition = GetUIPosition(anchor);
-        return Show(label, uiPosition, Layout.Above, withPointer, lifetime, delay, onShow, onClose);
+        return Show(label, uiPosition, Layout.Above, withPointer, lifeTime, delay, onShow, onClose);
     }
 
-    public static InfoTextElement ShowBelow(string label, GameObject anchor, bool withPointer, float lifetime = 0f,
+    public static InfoTextElement ShowBelow(string label, GameObject anchor, bool withPointer = false, float lifeTime = 0f,
         float delay = 0f,
         UnityEngine.Events.UnityAction onShow = null, UnityEngine.Events.UnityAction onClose = null)
     {
         Vector2 uiPosition = GetUIPosition(anchor);
-        return Show(label, uiPosition, Layout.Below, withPointer, lifetime, delay, onShow, onClose);
+        return Show(label, uiPosition, Layout.Below, withPointer, lifeTime, delay, onShow, onClose);
     }
 
     public static void Hide(InfoTextElement info)

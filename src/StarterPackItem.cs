@@ -43,8 +43,8 @@ public class StarterPackItem : MonoBehaviour {
     public void SetProductId()
     {
         var productId = Toolbox.Shared.StarterPackManager.productId;
-        // An undefined product falls back to pack 1, so the offer always has something to show.
-        if (productId == PurchaseManager.ProductId.undefined)
+        // An unavailable product falls back to pack 1, so the offer always has something to show.
+        if (productId == PurchaseManager.ProductId.pluszle_product_unavailable)
             productId = PurchaseManager.ProductId.pluszle_starter_pack_1;
         // Packs 1 and 3 share the first layout, and every other product uses the second.
         switch (productId) 

@@ -194,7 +194,7 @@ public class User : MonoBehaviour
 			if (user["lastPurchaseTime"].IsString)
 				theLastPurchaseTime = new DateTime(long.Parse(user["lastPurchaseTime"].Value));
 
-			if (user["purchasedNoAds"].IsString)
+			if (user["purchasedNoAds"].IsBool)
 				thePurchasedNoAds = user["purchasedNoAds"].AsBool;
 
             if (user["walletTrackTime"].IsString)
@@ -689,6 +689,7 @@ public class User : MonoBehaviour
         if (PayGoldCoins(cost, "unlock_" + Toolbox.Shared.ContentManager.Active.id))
         {
             theUnlockWorldIndex = Mathf.Min(theUnlockWorldIndex + 1, Settings.UnlockCost.Length - 1);
+            Toolbox.Shared.ContentManager.Active.Unlock();
             sender.SendEvent("PaymentFinished");
         }
         else

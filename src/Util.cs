@@ -61,10 +61,10 @@ public static class Util
         return string.Format("{0:D2}:{1:D2}:{2:D2}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
     }
 
-    public static void ShowNote(string label, bool isPositive, float lifetime = 2f)
+    public static void ShowNote(string label, bool blinkSymbol, float lifetime = 2f)
     {
         UINotification notif = UIManager.ShowNotification("UINotification/QuickNotePrefab", lifetime);
-        notif.gameObject.GetComponent<NotePopup>().Set(label, isPositive);
+        notif.gameObject.GetComponent<NotePopup>().Set(label, blinkSymbol);
     }
 
     public static void ShowStartupNote()

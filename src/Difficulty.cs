@@ -1,0 +1,9 @@
+public enum Difficulty
+{
+    One = 1,
+    Two,
+    Three,
+    Four,
+    Five,
+    Six
+}

@@ -1,0 +1,7 @@
+public enum LevelPathDirection
+{
+    Up,
+    Right,
+    Down,
+    Left
+}

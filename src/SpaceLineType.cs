@@ -1,0 +1,5 @@
+public enum SpaceLineType
+{
+    Segmented,
+    Continuous
+}

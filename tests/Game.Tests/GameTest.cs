@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test boots the scene as the start does, with its own empty data folder.
+public abstract class GameTest
+{
+    protected string DataDir;
+
+    protected GameTest()
+    {
+        DataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+        Host.Boot();
+    }
+
+    // Boots again on the same data folder, as a new start of the app.
+    protected void Restart()
+    {
+        Host.Boot();
+    }
+
+    protected string Run(string command)
+    {
+        return Host.Execute(command);
+    }
+
+    protected static T Get<T>(object target, string field)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            if (f != null)
+                return (T)f.GetValue(target);
+        }
+        throw new MissingFieldException(field);
+    }
+
+    protected BaseGame Game => Toolbox.Shared.User.activeGame;
+
+    protected Board CurrentBoard => Get<Board>(Game, "theCurrentBoard");
+
+    // Taps every cell of the current board's solution.
+    protected string SolveBoard()
+    {
+        Board board = CurrentBoard;
+        string screen = null;
+        for (int r = 0; r < board.rowCount; r++)
+            for (int c = 0; c < board.columnCount; c++)
+                if (board.solution[c, r])
+                    screen = Run("tap " + c + " " + r);
+        return screen;
+    }
+}

@@ -68,6 +68,7 @@ public static class Host
         {
             string note = Command(a);
             Player.Run(0.3f);
+            EnterMap();
             return (note != null ? note + "\n" : string.Empty) + Screen();
         }
         catch (HostError e)
@@ -95,9 +96,13 @@ public static class Host
             case "open":
                 if (a.Length < 2 || Resources.Load<GameObject>(a[1]) == null)
                     throw new HostError("no such prefab");
-                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(a[1]), GameObject.Find("DoozyUI").transform);
+                // a world (the preview) goes to the scene's root, as the map does, and in place of the map
+                bool world = Resources.Load<GameObject>(a[1]).GetComponentInChildren<World>(true) != null;
+                if (world)
+                    CloseMap();
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(a[1]), world ? null : GameObject.Find("DoozyUI").transform);
                 return null;
-            case "click": Click(a.Length > 1 ? a[1] : string.Empty); return null;
+            case "click": Click(string.Join(" ", a.Skip(1))); return null;
             case "tap": Tap(Arg(a, 1), Arg(a, 2), 0f); return null;
             case "hold": Tap(Arg(a, 1), Arg(a, 2), 0.6f); return null;
             case "swipe": Swipe(a.Length > 1 && a[1] == "right"); return null;
@@ -144,11 +149,57 @@ public static class Host
     private static void LoadMap()
     {
         CloseGame();
-        if (theMap != null)
-            UnityEngine.Object.Destroy(theMap);
+        CloseMap();
         Player.Frame();
-        theMap = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Adventure"));
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Adventure"));
         Player.Run(1.5f);
+        EnterMap();
+    }
+
+    // The map and the preview each take every "Path"-tagged object in the scene: one at a time.
+    private static void CloseMap()
+    {
+        foreach (AdventurePath view in UnityEngine.Object.FindObjectsOfType<AdventurePath>())
+        {
+            view.gameObject.SetActive(false);
+            UnityEngine.Object.Destroy(view.gameObject);
+        }
+        theMap = null;
+    }
+
+    // What the map's graph does when a map opens (also one its next/previous button loads): a locked
+    // content hides its path; else the enter animation (coins, then the next level or world), then the info message.
+    private static void EnterMap()
+    {
+        Adventure map;
+        while ((map = UnityEngine.Object.FindObjectOfType<Adventure>()) != null && map.gameObject != theMap)
+        {
+            theMap = map.gameObject;
+            if (!Toolbox.Shared.ContentManager.Active.isUnlocked)
+            {
+                map.LockContent();
+                continue;
+            }
+            if (map.hasEnterAnimation)
+            {
+                map.BlockUI();
+                Await(map.AddGoldCoins, "GoldCoinsFinished");
+                Await(map.OpenNextLevel, "AnimationFinished");
+                Player.Frame();
+                if (map == null)
+                    continue;
+                map.UnblockUI();
+            }
+            map.ShowInfoMessageIfApplicable();
+        }
+    }
+
+    private static void Await(Action<PlayMakerFSM> call, string done)
+    {
+        theSender.ReceivedEvents.Clear();
+        call(theSender);
+        for (int i = 0; i < 300 && !theSender.ReceivedEvents.Contains(done); i++)
+            Player.Frame();
     }
 
     private static void CloseGame()

@@ -27,6 +27,7 @@ public class AchievementsPopup : MonoBehaviour {
 
     private void Start() {
         Content alreadyActiveContent = Singleton<Toolbox>.Shared.ContentManager.Active;
+        _ = Singleton<Toolbox>.Shared.AchievementManager.Current; // activates the active content when no map did yet (free: none)
         Show(alreadyActiveContent.year, alreadyActiveContent.month);
     }
     

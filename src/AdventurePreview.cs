@@ -25,7 +25,7 @@ public class AdventurePreview : AdventurePath
 
 	void Start()
 	{
-		RefreshButtons();
+		PreviewPathLine();
 		int levelIdCounter = 0;
 		foreach (LevelButton button in buttons)
 			button.SetData(levelIdCounter++);

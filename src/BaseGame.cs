@@ -701,7 +701,7 @@ public class BaseGame : MonoBehaviour
 
     protected virtual void OnCellLongPress(Cell cell)
     {
-        bool did_toggle = cell.isActive;
+        bool did_toggle = cell.isInactive;
 
         // underactive or active cells goes inactive, inactive activates
         if ((cell.isIdle || cell.isActive) && cell.Inactivate() || cell.isInactive && cell.Toggle())

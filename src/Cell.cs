@@ -29,7 +29,7 @@ public class Cell : MonoBehaviour
     public bool     isIdle              { get { return theState == STATE_IDLE; } }
     public bool     isActive            { get { return theState == STATE_ACTIVE; } }
     public bool     isInactive          { get { return theState == STATE_INACTIVE; } }
-    public string   activeStateName     { get { return theState; } }
+    public string   activeStateName     { get { return theLockedFlag ? theState + "Locked" : theState; } }
     public int      activeVal           { get { return isActive ? theValue : 0; } }
 
     private void Awake()
@@ -76,6 +76,8 @@ public class Cell : MonoBehaviour
             yield return new WaitForSeconds(delay);
 
         PlayState(stateName);
+        if (stateName == "Appear")
+            UpdateVisual();     // then the state it has (a restored cell may be locked)
     }
 
     private void PlayState(string stateName)
@@ -94,8 +96,11 @@ public class Cell : MonoBehaviour
     // State
     // ---------------------------------------
 
+    // a name may end in "Locked" (as activeStateName gives it): the cell is locked too
     public void ForceState(string stateName)
     {
+        theLockedFlag |= stateName.EndsWith("Locked");
+        stateName = stateName.Replace("Locked", string.Empty);
         if (!theKeepsStateFlag && (stateName == STATE_IDLE || stateName == STATE_ACTIVE || stateName == STATE_INACTIVE))
         {
             theState = stateName;

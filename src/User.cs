@@ -439,6 +439,7 @@ public class User : MonoBehaviour
                 PlayMakerFSM.BroadcastEvent("PlayTicketsUpdate");
                 Toolbox.Shared.AdManager.RequestRewardedVideo();
             }
+            StoreUser();
         }
     }
 

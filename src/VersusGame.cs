@@ -115,9 +115,9 @@ public class VersusGame : ExtendedGame
 
     protected override void ShowResults()
     {
-        base.ShowResults();
-
         Toolbox.Shared.VersusManager.PostResult(properties.versusData, playTimeInMs, theHintsUsed);
+
+        base.ShowResults();
 
         Toolbox.Shared.Analytics.TrackVersusResultScreen();
     }

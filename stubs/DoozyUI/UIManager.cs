@@ -30,6 +30,8 @@ namespace DoozyUI
     {
         public float lifetime = -1f;
 
+        public void HideNotification() { Destroy(gameObject); }
+
         void Update()
         {
             if (lifetime > 0f)

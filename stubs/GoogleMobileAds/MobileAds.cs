@@ -46,7 +46,8 @@ namespace GoogleMobileAds.Api
 
     public class RewardBasedVideoAd
     {
-        private static RewardBasedVideoAd theInstance = new RewardBasedVideoAd();
+        // A new start (Player.Reset) gets a new one, without the handlers of the last start's AdManager.
+        internal static RewardBasedVideoAd theInstance = new RewardBasedVideoAd();
         private bool theLoaded;
 
         // The reward the ad unit is set up with in the ad network's console.

@@ -60,12 +60,31 @@ public class PlayMakerFSM : MonoBehaviour
             }
             foreach (string method in entry.Substring(split + 1).Split(','))
             {
-                if (method.Trim().Length > 0)
+                if (method.Trim().StartsWith("run:"))
+                {
+                    RunAction(Bind(method.Trim().Substring(4)));
+                }
+                else if (method.Trim().Length > 0)
                 {
                     gameObject.SendMessageUpwards(method.Trim());
                 }
             }
         }
+    }
+
+    // "Event=run:Action" in the table: the action's Fsm variable fields take this FSM's variables of the same
+    // name (first letter upper case), its FsmEvent fields send events named after the fields.
+    private FsmStateAction Bind(string typeName)
+    {
+        FsmStateAction action = (FsmStateAction)System.Activator.CreateInstance(Prefabs.FindType(typeName));
+        foreach (System.Reflection.FieldInfo f in action.GetType().GetFields())
+        {
+            if (f.FieldType == typeof(FsmEvent))
+                f.SetValue(action, FsmEvent.GetFsmEvent(f.Name));
+            else if (typeof(NamedVariable).IsAssignableFrom(f.FieldType))
+                f.SetValue(action, typeof(FsmVariables).GetMethod("Get").MakeGenericMethod(f.FieldType).Invoke(FsmVariables, new object[] { char.ToUpper(f.Name[0]) + f.Name.Substring(1) }));
+        }
+        return action;
     }
 
     // Runs one action as a state would: OnEnter now, OnUpdate each frame until Finish(), then the FINISHED event.

@@ -114,7 +114,20 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             StandInStore store = new StandInStore(listener, builder.products);
+            theListeners.Add(listener.GetType());
             listener.OnInitialized(store, store);
+        }
+
+        private static HashSet<Type> theListeners = new HashSet<Type>();
+
+        // A new start (Player.Reset): no listener class keeps the controller of the last start in a static field.
+        internal static void Reset()
+        {
+            foreach (var f in theListeners.SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)))
+            {
+                if (f.FieldType == typeof(IStoreController) || f.FieldType == typeof(IExtensionProvider))
+                    f.SetValue(null, null);
+            }
         }
     }
 

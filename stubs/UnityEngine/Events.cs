@@ -17,6 +17,9 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> theListeners = new List<Delegate>();
         public void RemoveAllListeners() { theListeners.Clear(); }
         internal List<T> Listeners<T>() { return theListeners.Cast<T>().ToList(); }
+        // Calls set in the editor (a prefab's [{"target": path, "method": name, "arg": path}]), sent as SendMessage.
+        internal readonly List<(GameObject target, string method, Object arg)> thePersistent = new List<(GameObject, string, Object)>();
+        protected void InvokePersistent() { foreach (var c in thePersistent.ToList()) if (c.target) c.target.SendMessage(c.method, c.arg); }
     }
 
     [Serializable]
@@ -24,7 +27,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) { theListeners.Add(call); }
         public void RemoveListener(UnityAction call) { theListeners.Remove(call); }
-        public void Invoke() { foreach (var a in Listeners<UnityAction>()) a(); }
+        public void Invoke() { InvokePersistent(); foreach (var a in Listeners<UnityAction>()) a(); }
     }
 
     [Serializable]

@@ -134,7 +134,7 @@ public class Object
     }
 
     // Unity's copy rules: engine objects remapped, plain values copied, lists/arrays and serializable
-    // classes copied by value, events fresh, anything else left as the new object's constructor made it.
+    // classes copied by value, events fresh (their editor calls remapped), anything else left as the new object's constructor made it.
     static bool CopyValue(Type type, object v, Dictionary<Object, Object> map, out object result)
     {
         result = v;
@@ -148,6 +148,8 @@ public class Object
         if (v is Events.UnityEventBase)
         {
             result = Activator.CreateInstance(v.GetType());
+            foreach (var c in ((Events.UnityEventBase)v).thePersistent)
+                ((Events.UnityEventBase)result).thePersistent.Add(((GameObject)(map.TryGetValue(c.target, out Object t) ? t : c.target), c.method, c.arg != null && map.TryGetValue(c.arg, out Object g) ? g : c.arg));
             return true;
         }
         if (v is Array a)

@@ -64,6 +64,8 @@ public static class Player
         AndroidJavaObject.Vibrations.Clear();
         Application.lastOpenedURL = null;
         SceneManagement.SceneManager.theActive = "Main";
+        Purchasing.UnityPurchasing.Reset();
+        GoogleMobileAds.Api.RewardBasedVideoAd.theInstance = new GoogleMobileAds.Api.RewardBasedVideoAd();
     }
 
     public static void Run(float seconds, float dt = 1f / 30f)

@@ -121,12 +121,12 @@ namespace UnityEngine.UI
         }
     }
 
-    // Hits every active graphic with raycastTarget under the point in this object's canvas, last drawn first.
+    // Hits every active graphic with raycastTarget under the point in this object's canvas (seen by the root canvas's camera), last drawn first.
     public class GraphicRaycaster : BaseRaycaster
     {
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
-            Canvas c = GetComponent<Canvas>();
+            Canvas c = GetComponentsInParent<Canvas>().LastOrDefault();
             Camera cam = c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
             var hits = GetComponentsInChildren<Graphic>()
                 .Where(g => g.enabled && g.raycastTarget && g.rectTransform != null && g.GetComponentsInParent<CanvasGroup>().All(cg => cg.blocksRaycasts)

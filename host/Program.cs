@@ -180,7 +180,7 @@ public static class Host
                 map.LockContent();
                 continue;
             }
-            if (map.hasEnterAnimation)
+            if (map.hasEnterAnimation && Toolbox.Shared.TempData.selectedLevel is LevelPropertiesMain)
             {
                 map.BlockUI();
                 Await(map.AddGoldCoins, "GoldCoinsFinished");

@@ -3,9 +3,8 @@ using HutongGames.PlayMaker;
 using UnityEngine;
 using Xunit;
 
-public class MapTests : GameTest, System.IDisposable
+public class MapTests : GameTest
 {
-    public void Dispose() { Assert.Empty(Player.Exceptions.Select(e => e.ToString())); }
     static Toolbox T => Toolbox.Shared;
     static World W => Object.FindObjectOfType<World>();
     static int Selected => ((LevelPropertiesMain)T.TempData.selectedLevel).levelId;

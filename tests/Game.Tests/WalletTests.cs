@@ -166,7 +166,7 @@ public class WalletTests : GameTest, IDisposable
         Run("map");
         Run("play 0 1");
         SolveBoard();
-        Run("back");
+        Run("wait 3");
         U.AddGoldCoin(5);
         var user = JSON.Parse(PlayerPrefs.GetString("STORED_USER_DATA"));
         user.Remove("goldCoins");

@@ -67,7 +67,7 @@ public static class Host
         try
         {
             string note = Command(a);
-            Player.Run(0.3f);
+            Player.Run(0.5f);
             EnterMap();
             return (note != null ? note + "\n" : string.Empty) + Screen();
         }

@@ -29,7 +29,14 @@ public static class Host
             if (line == "quit")
                 break;
             Console.WriteLine("> " + line);
-            Console.Write(Execute(line));
+            try
+            {
+                Console.Write(Execute(line));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("error: " + e.Message);
+            }
         }
     }
 

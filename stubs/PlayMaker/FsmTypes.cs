@@ -11,7 +11,6 @@ namespace HutongGames.PlayMaker
         public NamedVariable(string name) { Name = name; }
         public string Name { get; set; }
         public bool UseVariable { get; set; }
-        public bool IsNone { get { return UseVariable && string.IsNullOrEmpty(Name); } }
     }
 
     public class FsmFloat : NamedVariable

@@ -171,11 +171,6 @@ namespace HutongGames.PlayMaker
             return v as T;
         }
 
-        public FsmInt GetFsmInt(string name) { return Get<FsmInt>(name); }
-        public FsmFloat GetFsmFloat(string name) { return Get<FsmFloat>(name); }
-        public FsmBool GetFsmBool(string name) { return Get<FsmBool>(name); }
-        public FsmString GetFsmString(string name) { return Get<FsmString>(name); }
-        public FsmGameObject GetFsmGameObject(string name) { return Get<FsmGameObject>(name); }
         public FsmEnum GetFsmEnum(string name) { return Get<FsmEnum>(name); }
         public FsmObject GetFsmObject(string name) { return Get<FsmObject>(name); }
     }

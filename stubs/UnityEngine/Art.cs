@@ -32,18 +32,13 @@ public class Material : Object
     Material() { }
     T Get<T>(string key, T fallback) { return theValues.TryGetValue(key, out object v) && v is T t ? t : fallback; }
     public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-    public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-    public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
     public void SetFloat(string name, float value) { theValues[name] = value; }
     public float GetFloat(string name) { return Get(name, 0f); }
     public void SetColor(string name, Color value) { theValues[name] = value; }
     public Color GetColor(string name) { return Get(name, Color.white); }
-    public void SetTexture(string name, Texture value) { theValues[name] = value; }
-    public Texture GetTexture(string name) { return Get<Texture>(name, null); }
     public void SetTextureOffset(string name, Vector2 value) { theValues[name + "_ST.offset"] = value; }
     public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
     public void SetTextureScale(string name, Vector2 value) { theValues[name + "_ST.scale"] = value; }
-    public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
 }
 
 public class Mesh : Object
@@ -52,22 +47,10 @@ public class Mesh : Object
     public int[] triangles { get; set; } = new int[0];
     public Vector2[] uv { get; set; } = new Vector2[0];
     public Color[] colors { get; set; } = new Color[0];
-    public Bounds bounds { get; set; }
     public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
     public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
     public void SetTriangles(List<int> t, int submesh) { triangles = t.ToArray(); }
     public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
-    public void RecalculateBounds()
-    {
-        Vector3 min = Vector3.zero, max = Vector3.zero;
-        for (int i = 0; i < vertices.Length; i++)
-        {
-            Vector3 v = vertices[i];
-            min = i == 0 ? v : new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-            max = i == 0 ? v : new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-        }
-        bounds = new Bounds((min + max) / 2, max - min);
-    }
 }
 
 public class MeshFilter : Component
@@ -82,7 +65,6 @@ public class Renderer : Component
     bool theOwnsMaterial;
     public bool enabled { get; set; } = true;
     public int sortingOrder { get; set; }
-    public string sortingLayerName { get; set; } = "Default";
     public Material sharedMaterial { get { return theMaterial; } set { theMaterial = value; theOwnsMaterial = false; } }
     // like Unity, the first read makes this renderer its own copy of a shared material
     public Material material
@@ -102,13 +84,11 @@ public class Renderer : Component
 
 public class MeshRenderer : Renderer { }
 
-public enum SpriteDrawMode { Simple, Sliced, Tiled }
 
 public class SpriteRenderer : Renderer
 {
     public Sprite sprite { get; set; }
     public Color color { get; set; } = Color.white;
-    public SpriteDrawMode drawMode { get; set; }
     public Vector2 size { get; set; } = Vector2.one;
 }
 
@@ -116,7 +96,6 @@ public class LineRenderer : Renderer
 {
     Vector3[] thePositions = new Vector3[0];
     public int positionCount { get { return thePositions.Length; } set { Array.Resize(ref thePositions, value); } }
-    public void SetPosition(int index, Vector3 position) { thePositions[index] = position; }
     public Vector3 GetPosition(int index) { return thePositions[index]; }
     public void SetPositions(Vector3[] positions) { thePositions = (Vector3[])positions.Clone(); }
 }
@@ -141,10 +120,8 @@ public class Font : Object
 public class ParticleSystem : Component
 {
     public bool isPlaying { get; private set; }
-    public int emitted { get; private set; }
     public void Play() { isPlaying = true; }
     public void Stop() { isPlaying = false; }
-    public void Emit(int count) { emitted += count; }
 }
 
 public class AudioClip : Object
@@ -157,14 +134,10 @@ public class AudioSource : Behaviour
     bool thePlaying;
     public AudioClip clip { get; set; }
     public float volume { get; set; } = 1f;
-    public float pitch { get; set; } = 1f;
     public bool loop { get; set; }
-    public bool mute { get; set; }
-    public AudioClip lastOneShot { get; private set; }
     public bool isPlaying => thePlaying && enabled && gameObject.activeInHierarchy;
     public void Play() { thePlaying = true; }
     public void Stop() { thePlaying = false; }
-    public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { lastOneShot = clip; }
 }
 
 // Remembers the last state played and the last trigger set.
@@ -175,11 +148,6 @@ public class Animator : Behaviour
     public string lastTrigger;
     public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { lastState = stateName; }
     public void SetTrigger(string name) { lastTrigger = name; theParameters[name] = true; }
-    public void ResetTrigger(string name) { theParameters.Remove(name); }
-    public void SetBool(string name, bool value) { theParameters[name] = value; }
-    public void SetInteger(string name, int value) { theParameters[name] = value; }
     public void SetFloat(string name, float value) { theParameters[name] = value; }
-    public bool GetBool(string name) { return theParameters.TryGetValue(name, out object v) && v is bool b && b; }
-    public int GetInteger(string name) { return theParameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
     public float GetFloat(string name) { return theParameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
 }

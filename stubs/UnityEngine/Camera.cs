@@ -8,7 +8,6 @@ public static class Screen
 {
     public static int width => 1080;
     public static int height => 1920;
-    public static float dpi => 420f;
 }
 
 public class Camera : Behaviour

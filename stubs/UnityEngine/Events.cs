@@ -79,9 +79,6 @@ namespace UnityEngine.EventSystems
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public Vector2 delta { get; set; }
-        public int pointerId { get; set; }
     }
 
     public struct RaycastResult
@@ -97,50 +94,15 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
     }
 
-    public class EventSystem : UIBehaviour
-    {
-        static EventSystem theCurrent;
-        public static EventSystem current
-        {
-            get { return theCurrent != null ? theCurrent : (theCurrent = FindObjectOfType<EventSystem>()); }
-            set { theCurrent = value; }
-        }
-        // over any UI graphic that takes raycasts, at the mouse position
-        public bool IsPointerOverGameObject(int pointerId = -1)
-        {
-            var results = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
-            return results.Count > 0;
-        }
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            foreach (BaseRaycaster r in FindObjectsOfType<BaseRaycaster>().Where(r => r.enabled))
-                r.Raycast(eventData, raycastResults);
-        }
-    }
+    public class EventSystem : UIBehaviour { }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
-
+    // The game only imports this namespace; one type makes it exist.
     public struct Scene
     {
         public string name { get; internal set; }
-    }
-
-    // One scene; LoadScene only records its name and raises sceneLoaded.
-    public static class SceneManager
-    {
-        internal static string theActive = "Main";
-        public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static Scene GetActiveScene() { return new Scene { name = theActive }; }
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            theActive = sceneName;
-            sceneLoaded?.Invoke(GetActiveScene(), mode);
-        }
     }
 }
 

@@ -25,7 +25,6 @@ public static class Input
     public static bool GetMouseButtonUp(int button) { return button == 0 && theUp; }
     public static int touchCount => theTouches.Count;
     public static Touch[] touches => theTouches.ToArray();
-    public static Touch GetTouch(int index) { return theTouches[index]; }
 
     internal static void EndFrame() { theDown = theUp = false; }
 

@@ -36,7 +36,6 @@ public static class Application
     public static bool isEditor => false;
     public static bool isPlaying => true;
     public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-    public static string persistentDataPath => PlayerPrefs.DataDir;
     public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
 }
 

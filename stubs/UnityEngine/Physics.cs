@@ -4,15 +4,6 @@ using System.Linq;
 
 namespace UnityEngine;
 
-public struct Bounds
-{
-    public Vector3 center, extents;
-    public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size / 2; }
-    public Vector3 size => extents * 2;
-    public Vector3 min => center - extents;
-    public Vector3 max => center + extents;
-}
-
 public class Collider2D : Behaviour
 {
     public Vector2 offset;

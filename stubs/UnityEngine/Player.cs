@@ -63,7 +63,6 @@ public static class Player
         PlayerPrefs.Load();
         AndroidJavaObject.Vibrations.Clear();
         Application.lastOpenedURL = null;
-        SceneManagement.SceneManager.theActive = "Main";
         Purchasing.UnityPurchasing.Reset();
         GoogleMobileAds.Api.RewardBasedVideoAd.theInstance = new GoogleMobileAds.Api.RewardBasedVideoAd();
     }

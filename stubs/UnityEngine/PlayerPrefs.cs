@@ -63,7 +63,5 @@ public static class PlayerPrefs
     {
         return Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
     }
-    public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
     public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-    public static void DeleteAll() { Prefs.Clear(); Save(); }
 }

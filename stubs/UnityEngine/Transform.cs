@@ -26,8 +26,6 @@ public class Transform : Component, IEnumerable
 
     public Vector3 localPosition { get { return LocalPos; } set { LocalPos = value; } }
     public Vector3 localScale { get { return theLocalScale; } set { theLocalScale = value; } }
-    public Quaternion localRotation { get { return theLocalRotation; } set { theLocalRotation = value; } }
-    public Vector3 localEulerAngles { get { return theLocalRotation.eulerAngles; } set { theLocalRotation = Quaternion.Euler(value); } }
     public Vector3 lossyScale => theParent == null ? theLocalScale : Vector3.Scale(theParent.lossyScale, theLocalScale);
 
     public Vector3 position
@@ -43,7 +41,6 @@ public class Transform : Component, IEnumerable
     public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
     static Vector3 Divide(Vector3 v, Vector3 s) { return new Vector3(s.x != 0 ? v.x / s.x : 0, s.y != 0 ? v.y / s.y : 0, s.z != 0 ? v.z / s.z : 0); }
-    public Vector3 TransformPoint(Vector3 p) { return position + Vector3.Scale(p, lossyScale); }
     public Vector3 InverseTransformPoint(Vector3 p) { return Divide(p - position, lossyScale); }
 
     // --- hierarchy

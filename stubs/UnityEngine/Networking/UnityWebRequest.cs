@@ -76,12 +76,6 @@ namespace UnityEngine.Networking
             theHeaders[name] = value;
         }
 
-        public string GetRequestHeader(string name)
-        {
-            string value;
-            return theHeaders.TryGetValue(name, out value) ? value : null;
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation { webRequest = this };

@@ -96,6 +96,14 @@ public static class Host
         return v;
     }
 
+    // the difficulties the game has buttons for
+    private static Difficulty Offered(int difficulty)
+    {
+        if (!Enum.IsDefined(typeof(Difficulty), difficulty))
+            throw new HostError("no difficulty " + difficulty + " (1 to 6)");
+        return (Difficulty)difficulty;
+    }
+
     private static string Command(string[] a)
     {
         switch (a[0])
@@ -109,7 +117,7 @@ public static class Host
                     CloseMap();
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>(a[1]), world ? null : GameObject.Find("DoozyUI").transform);
                 return null;
-            case "click": Click(string.Join(" ", a.Skip(1))); return null;
+            case "click": return Click(string.Join(" ", a.Skip(1)));
             case "tap": Tap(Arg(a, 1), Arg(a, 2), 0f); return null;
             case "hold": Tap(Arg(a, 1), Arg(a, 2), 0.6f); return null;
             case "swipe": Swipe(a.Length > 1 && a[1] == "right"); return null;
@@ -134,16 +142,16 @@ public static class Host
             case "daily":
                 if (a.Length < 2 || (a[1] != "memory" && a[1] != "timeattack"))
                     throw new HostError("usage: daily memory|timeattack DIFFICULTY");
-                Toolbox.Shared.TempData.selectedDiff = (Difficulty)Arg(a, 2);
+                Toolbox.Shared.TempData.selectedDiff = Offered(Arg(a, 2));
                 Toolbox.Shared.TempData.selectedLevel = a[1] == "memory" ? new LevelPropertiesMemory() : new LevelPropertiesTimeAttack();
                 StartLevel();
                 return null;
             case "versus": return Versus();
             case "wallet":
                 return "tickets " + Toolbox.Shared.User.lockedPlayTickets + ", coins " + Toolbox.Shared.User.lockedGoldCoins;
-            case "hint": GameButton("Buttons/Hint").onClick.Invoke(); return null;
-            case "totals": Game().OnShowTotalSums(); return null;
-            case "sums": Game().OnShowActiveSums(); return null;
+            case "hint": GameButton("Buttons/Hint").OnPointerClick(null); return null;
+            case "totals": GameButton("Buttons/Totals").OnPointerClick(null); return null;
+            case "sums": GameButton("Buttons/Sum").OnPointerClick(null); return null;
             case "undo": Game().UndoBoardStateFromHistory(); return null;
         }
         throw new HostError("unknown command: " + a[0]);
@@ -234,8 +242,11 @@ public static class Host
         List<LevelButton> buttons = theMap.GetComponentInChildren<World>().buttons;
         if (levelId < 0 || levelId >= buttons.Count)
             throw new HostError("no such level");
-        buttons[levelId].SelectButton(true);
-        Toolbox.Shared.TempData.selectedDiff = (Difficulty)difficulty;
+        Difficulty offered = Offered(difficulty);
+        string locked = TouchLevel(buttons[levelId]);
+        if (locked != null)
+            return locked;
+        Toolbox.Shared.TempData.selectedDiff = offered;
         Toolbox.Shared.TempData.assistMode = assist;
         if (!Pay(s => Toolbox.Shared.User.PayToPlay(Settings.PlayTicketsForDifficulty((Difficulty)difficulty), s)))
             return "payment aborted";
@@ -287,8 +298,8 @@ public static class Host
     private static Button GameButton(string path)
     {
         Transform t = Game().transform.Find("Interface/" + path);
-        if (t == null || t.GetComponent<Button>() == null)
-            throw new HostError("no button " + path);
+        if (t == null || !t.gameObject.activeInHierarchy || t.GetComponent<Button>() == null)
+            throw new HostError("no " + path.Split('/').Last() + " button here");
         return t.GetComponent<Button>();
     }
 
@@ -329,7 +340,7 @@ public static class Host
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     }
 
-    private static void Click(string path)
+    private static string Click(string path)
     {
         GameObject go = Player.AllObjects.Where(g => g.activeInHierarchy)
             .FirstOrDefault(g => PathOf(g.transform) == path || PathOf(g.transform).EndsWith("/" + path));
@@ -340,18 +351,39 @@ public static class Host
         {
             button.OnPointerClick(null);
         }
+        else if (go.GetComponent<LevelButton>() != null && !(go.GetComponent<LevelButton>() is PreviewLevelButton) && Camera.main != null)
+        {
+            return TouchLevel(go.GetComponent<LevelButton>());
+        }
         else if (go.GetComponent<Collider2D>() != null && Camera.main != null)
         {
-            Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
-            Player.MouseDown(p);
-            Player.Frame();
-            Player.MouseUp(p);
-            Player.Frame();
+            Touch(go);
         }
         else
         {
             throw new HostError("nothing to click at " + path);
         }
+        return null;
+    }
+
+    // a touch on a level button: its graph selects the level only when unlocked, the map only while its buttons are on
+    private static string TouchLevel(LevelButton button)
+    {
+        int selects = PlayMakerFSM.BroadcastLog.Count(e => e == LevelButton.EVENT_LEVEL_SELECT);
+        Touch(button.gameObject);
+        if (PlayMakerFSM.BroadcastLog.Count(e => e == LevelButton.EVENT_LEVEL_SELECT) > selects)
+            return null;
+        return "level " + (button.GetComponentInParent<World>().buttons.IndexOf(button) + 1) + " is locked";
+    }
+
+    // a mouse press and release on a world object's collider
+    private static void Touch(GameObject go)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+        Player.MouseDown(p);
+        Player.Frame();
+        Player.MouseUp(p);
+        Player.Frame();
     }
 
     // ---------------------------------------

@@ -1,5 +1,6 @@
 // Stands in for PlayMaker's PlayMakerFSM and Fsm: records the events an FSM gets, keeps its named variables,
 // maps events to methods through its `events` table ("Event=Method1,Method2") and runs FsmStateActions.
+// A table's "state:Name" puts the FSM in that state; an entry "Event@Name=..." acts only in it.
 using System.Collections.Generic;
 using UnityEngine;
 using HutongGames.PlayMaker;
@@ -11,6 +12,7 @@ public class PlayMakerFSM : MonoBehaviour
     public string FsmName;
     public string[] events;
     public List<string> ReceivedEvents = new List<string>();
+    public string ActiveStateName;
 
     private Fsm theFsm;
     private List<FsmStateAction> theActions = new List<FsmStateAction>();
@@ -54,13 +56,18 @@ public class PlayMakerFSM : MonoBehaviour
         foreach (string entry in events)
         {
             int split = entry.IndexOf('=');
-            if (split < 0 || entry.Substring(0, split).Trim() != eventName)
+            string[] head = split < 0 ? null : entry.Substring(0, split).Trim().Split('@');
+            if (head == null || head[0] != eventName || (head.Length > 1 && head[1] != ActiveStateName))
             {
                 continue;
             }
             foreach (string method in entry.Substring(split + 1).Split(','))
             {
-                if (method.Trim().StartsWith("run:"))
+                if (method.Trim().StartsWith("state:"))
+                {
+                    ActiveStateName = method.Trim().Substring(6);
+                }
+                else if (method.Trim().StartsWith("run:"))
                 {
                     RunAction(Bind(method.Trim().Substring(4)));
                 }

@@ -16,8 +16,7 @@ public class AchievementTests : GameTest
     public void PopupListsMonthAndClaimsCompletedAchievement()
     {
         Assert.DoesNotContain("AchievementInfoElement", Run("open AchievementsPopup"));
-        Run("map");
-        Run("click Next");
+        PremiumUnlocked();
         Run("play 0 5");
         SolveBoard();
         Run("wait 8");
@@ -31,7 +30,7 @@ public class AchievementTests : GameTest
 
         Assert.Contains("AchievementsToClaim", Run("click AchievementInfoElement(Clone)"));
         Run("wait 2");
-        Assert.Contains("coins 3", Run("wallet"));
+        Assert.Contains("coins 4", Run("wallet"));
         Assert.Equal("Claim", States()[0]);
         Assert.Contains("AchievementClaimed", Toolbox.Shared.Audio.played);
 

@@ -40,6 +40,17 @@ public abstract class GameTest
         throw new MissingFieldException(field);
     }
 
+    // The premium month, unlocked (as coins or a subscription would) and entered before, so no first-visit gift.
+    protected static void PremiumUnlocked()
+    {
+        Toolbox.Shared.ContentManager.ActivateMode(ContentMode.Premium);
+        Toolbox.Shared.ContentManager.Active.Unlock();
+        Toolbox.Shared.User.behavior.OnEnteredPremiumContent();
+    }
+
+    // A level finished as a played one is recorded (a restart clears what the map would show of it).
+    protected static void Finish(Content c, int level, Difficulty d, bool assist = false) => c.SetLevelRecord(level, d, assist, 1000, 0, 0, 0, 1, 0, 0);
+
     protected BaseGame Game => Toolbox.Shared.User.activeGame;
 
     protected Board CurrentBoard => Get<Board>(Game, "theCurrentBoard");

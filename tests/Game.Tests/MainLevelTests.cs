@@ -31,6 +31,9 @@ public class MainLevelTests : GameTest
     [Fact]
     public void SolvedBoardLocksAndTheNextBoardComesInWithItsTipOnce()
     {
+        Finish(Toolbox.Shared.ContentManager.Free, 0, Difficulty.One);
+        Finish(Toolbox.Shared.ContentManager.Free, 1, Difficulty.One);
+        Restart();
         Run("play 2 1");
         Board first = CurrentBoard;
         Assert.Contains("[9]*", SolveBoard());
@@ -64,7 +67,7 @@ public class MainLevelTests : GameTest
     [Fact] // premium 4x4 board: ceil(16 * 0.1) = 2 hints
     public void HintRevealsAndLocksTheTappedCellUpToTheLimit()
     {
-        Toolbox.Shared.ContentManager.ActivateMode(ContentMode.Premium);
+        PremiumUnlocked();
         Assert.Contains("Hint/Label: 2", Run("play 0 1"));
         Run("hint");
         Assert.Contains("Hint/Label: 1", Run("tap 1 0"));
@@ -81,6 +84,9 @@ public class MainLevelTests : GameTest
     [Fact]
     public void TotalsAndSumsShowOnTargetsUntilTheNextTouch()
     {
+        for (int level = 0; level < 7; level++) // the tutorial shows both buttons from then on
+            Finish(Toolbox.Shared.ContentManager.Free, level, Difficulty.One);
+        Restart();
         Run("play 0 1");
         Run("tap 0 0");
         string s = Run("totals");
@@ -118,7 +124,7 @@ public class MainLevelTests : GameTest
     public void FinishedLevelShowsResultsSwipesAndSendsASignedResult()
     {
         GameServer.Log.Clear();
-        Toolbox.Shared.ContentManager.ActivateMode(ContentMode.Premium);
+        PremiumUnlocked();
         Run("play 0 1");
         Run("totals");
         Run("hold 1 0");
@@ -159,6 +165,9 @@ public class MainLevelTests : GameTest
     [Fact]
     public void PausedGameResumesAfterANewStart()
     {
+        Finish(Toolbox.Shared.ContentManager.Free, 0, Difficulty.One);
+        Finish(Toolbox.Shared.ContentManager.Free, 1, Difficulty.One);
+        Restart();
         Run("play 2 1 assist");
         SolveBoard();
         Run("wait 2");
@@ -180,7 +189,7 @@ public class MainLevelTests : GameTest
     [Fact]
     public void PremiumPlayWithTooFewTicketsDoesNotStart()
     {
-        Toolbox.Shared.ContentManager.ActivateMode(ContentMode.Premium);
+        PremiumUnlocked();
         Run("play 0 6");
         Run("back");
         Toolbox.Shared.Audio.played.Clear();

@@ -12,7 +12,6 @@ public class MapTests : GameTest
     static Vector3[] Line(World w) { LineRenderer l = w.transform.Find("PathLine").GetComponent<LineRenderer>(); return Enumerable.Range(0, l.positionCount).Select(l.GetPosition).ToArray(); }
     static string State(LevelButton b) => b.GetComponentInChildren<PlayMakerFSM>().ReceivedEvents.LastOrDefault(e => e == "Lock" || e.StartsWith("Unlock") || e == "Complete");
     static string Anim(LevelButton b) => b.GetComponentInChildren<Animator>().lastState;
-    static void Finish(Content c, int level, Difficulty d, bool assist = false) => c.SetLevelRecord(level, d, assist, 1000, 0, 0, 0, 1, 0, 0);
 
     [Fact]
     public void MapShowsRecordsPathAndAmbient()
@@ -77,6 +76,30 @@ public class MapTests : GameTest
         Assert.Equal(9f, CameraX, 3);
         map.CenterLevel(99);
         Assert.Equal(14.4f, CameraX, 3);
+    }
+
+    // A locked level or month starts nothing and takes no ticket; the start offers only the game's difficulties and shown buttons.
+    [Fact]
+    public void LockedLevelsAndMonthsStartNothing()
+    {
+        Run("map");
+        Assert.Contains("level 5 is locked", Run("play 4 1"));
+        Assert.Contains("level 5 is locked", Run("click Level5"));
+        Assert.DoesNotContain(LevelButton.EVENT_LEVEL_SELECT, PlayMakerFSM.BroadcastLog);
+        Assert.Contains("no difficulty 9", Run("play 0 9"));
+        Assert.Contains("no difficulty 9", Run("daily memory 9"));
+        Run("play 0 1");
+        Assert.Contains("no Hint button", Run("hint"));
+        Assert.Equal(0, Game.hintsUsed);
+        Run("back");
+        Run("click Next");
+        Assert.Contains("level 1 is locked", Run("play 0 1"));
+        Assert.Null(Game);
+        Assert.Equal(5, T.User.playTickets);
+        T.ContentManager.Active.Unlock();
+        Run("map");
+        Run("play 0 1");
+        Assert.Equal((4, Difficulty.One), (T.User.playTickets - 10, Game.levelProperties.difficulty));
     }
 
     [Fact]

@@ -165,6 +165,7 @@ public class PartsTests : GameTest, IDisposable
     [Fact]
     public void HintDecorationFramesBoardAndFades()
     {
+        PremiumUnlocked();
         Run("play 0 1");
         HintDecoration deco = ((ExtendedGame)Game).hintDecoration;
         Run("hint");

@@ -12,7 +12,7 @@ public class WalletTests : GameTest, IDisposable
 
     public void Dispose() { StandInStore.CompletePurchases = false; }
 
-    string Premium() { Run("map"); Run("click Next"); return Run("map"); }
+    void Premium() { PremiumUnlocked(); Run("map"); }
 
     PlayMakerFSM Pay(Action<PlayMakerFSM> payment)
     {
@@ -34,10 +34,10 @@ public class WalletTests : GameTest, IDisposable
         Run("play 0 1");
         Assert.Equal(4, U.playTickets);
         Assert.True(U.hasFreeTicketWaiting);
-        Run("play 1 6");
+        Run("play 0 6");
         Assert.Equal(1, U.playTickets);
         Assert.Equal(3, Settings.PlayTicketsForDifficulty(Difficulty.Six));
-        string screen = Run("play 2 4");
+        string screen = Run("play 0 4");
         Assert.Contains("payment aborted", screen);
         Assert.Contains("PlayTicketsAlert", screen);
         Assert.Contains("NoTickets", Toolbox.Shared.Audio.played);
@@ -49,7 +49,7 @@ public class WalletTests : GameTest, IDisposable
     public void FreeTicketTimerTopsUpAfterInterval()
     {
         Premium();
-        Run("play 1 6");
+        Run("play 0 6");
         Run("wait 1");
         Assert.Equal(2, U.playTickets);
         Assert.InRange(U.behavior.secondsUntilNextFreePlayTicket, 1790, 1800);
@@ -64,7 +64,7 @@ public class WalletTests : GameTest, IDisposable
     public void ExpiredTimerAtStartShowsTicketReward()
     {
         Premium();
-        Run("play 1 6");
+        Run("play 0 6");
         PlayerPrefs.SetString("BEHAVIOR_FREE_TICKET_TIMER", DateTime.UtcNow.AddHours(-1).Ticks.ToString());
         Restart();
         string screen = Run("screen");
@@ -109,7 +109,7 @@ public class WalletTests : GameTest, IDisposable
         Assert.Contains("PaymentAborted", Pay(s => U.PayToUnlock(Settings.UnlockCost[U.unlockWorldIndex], s)).ReceivedEvents);
         Assert.Contains("GoldCoinsAlert", PlayMakerFSM.BroadcastLog);
         Assert.Contains("NoTickets", Toolbox.Shared.Audio.played);
-        Premium();
+        Toolbox.Shared.ContentManager.ActivateMode(ContentMode.Premium);
         U.AddGoldCoin(60);
         Assert.Contains("PaymentFinished", Pay(s => U.PayToUnlock(Settings.UnlockCost[U.unlockWorldIndex], s)).ReceivedEvents);
         Assert.True(Toolbox.Shared.ContentManager.Active.isUnlocked);
@@ -238,7 +238,9 @@ public class WalletTests : GameTest, IDisposable
         Toolbox.Shared.LocaManager.SetLanguage("de");
         Assert.Equal("Du", U.Profile.name);
         U.SubscribeContent();
-        Premium();
+        Run("map");
+        Run("click Next");
+        Run("map");
         Assert.NotEmpty(U.Profile.token);
         string id = U.Profile.id, name = U.Profile.name;
         Restart();

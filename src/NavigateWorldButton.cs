@@ -25,6 +25,9 @@ public class NavigateWorldButton : MonoBehaviour
             adventure.PreExitWorld();
 
         Toolbox.Shared.ContentManager.ActivateMode(next ? ContentMode.Premium : ContentMode.Free);
+        // the level chosen or focused on the old map is not one of the new content's
+        Toolbox.Shared.TempData.selectedLevel = null;
+        Toolbox.Shared.TempData.focusLevel = null;
 
         if (adventure != null)
         {

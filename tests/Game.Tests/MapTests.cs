@@ -55,6 +55,24 @@ public class MapTests : GameTest
         Assert.Equal("202612", T.ContentManager.Active.id);
     }
 
+    // The other month's map opens at its own levels after a level of this one was played.
+    [Fact]
+    public void SwitchingMonthAfterAPlayedLevel()
+    {
+        for (int i = 0; i < 6; i++)
+            Finish(T.ContentManager.Free, i, Difficulty.One);
+        T.ContentManager.ActivateMode(ContentMode.Premium);
+        T.ContentManager.Active.Unlock();
+        T.ContentManager.ActivateMode(ContentMode.Free);
+        Restart();
+        Run("play 6 1");
+        Run("back");
+        Assert.Contains("map: December 2026\n  level 1: Unlock", Run("click Next"));
+        Assert.Equal(0, CameraX, 3);
+        Assert.Contains("map: Starter World", Run("click Previous"));
+        Assert.Equal(10.8f, CameraX, 3);
+    }
+
     [Fact]
     public void ClickSelectsAndMapMovesToLevel()
     {

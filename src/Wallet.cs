@@ -22,7 +22,7 @@ public class Wallet
     public class BalanceChangeEvent : UnityEvent<int, int> { }
 
     [SerializeField] private int theBalance;
-    [SerializeField] private int theHiddenAmount;
+    private int theHiddenAmount; // what is still flying in: shown, not kept
 
     [NonSerialized] private BalanceChangeEvent theOnBalanceChange;
 

@@ -159,6 +159,18 @@ public class WalletTests : GameTest, IDisposable
         Assert.DoesNotContain(sent, e => e.Key == "wallet_size");
     }
 
+    // Coins and tickets still flying in when the app ends show in full at the next start.
+    [Fact]
+    public void StoredWalletShowsItsWholeBalance()
+    {
+        Finish(Toolbox.Shared.ContentManager.Free, 0, Difficulty.One);
+        U.HidePlayTicket(10);
+        U.AddPlayTicket(10);
+        Assert.Equal((0, 5), (U.lockedGoldCoins, U.lockedPlayTickets));
+        Restart();
+        Assert.Contains("tickets 15, coins 1", Run("wallet"));
+    }
+
     // Data of an older version without coins takes them from the level records.
     [Fact]
     public void OldDataMigratesCoinsFromRecords()

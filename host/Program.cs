@@ -180,6 +180,20 @@ public static class Host
             UnityEngine.Object.Destroy(view.gameObject);
         }
         theMap = null;
+        ShowMapScreen(false);
+    }
+
+    // The map's buttons are a DoozyUI screen on its canvas, shown while a map is open.
+    private static void ShowMapScreen(bool show)
+    {
+        GameObject screen = GameObject.Find("AdventureScreen");
+        if (show && screen == null)
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("AdventureScreen"), GameObject.Find("DoozyUI").transform).name = "AdventureScreen";
+        else if (!show && screen != null)
+        {
+            screen.SetActive(false);
+            UnityEngine.Object.Destroy(screen);
+        }
     }
 
     // What the map's graph does when a map opens (also one its next/previous button loads): a locked
@@ -190,6 +204,7 @@ public static class Host
         while ((map = UnityEngine.Object.FindObjectOfType<Adventure>()) != null && map.gameObject != theMap)
         {
             theMap = map.gameObject;
+            ShowMapScreen(true);
             if (!Toolbox.Shared.ContentManager.Active.isUnlocked)
             {
                 map.LockContent();
@@ -275,6 +290,7 @@ public static class Host
             theMap.GetComponent<Adventure>().PreExitWorld();
             UnityEngine.Object.Destroy(theMap);
             theMap = null;
+            ShowMapScreen(false);
         }
         CloseGame();
         Toolbox.Shared.User.PrepareLevel();

@@ -176,6 +176,15 @@ public class MapTests : GameTest
         }
     }
 
+    // The map's screen stands on the UI canvas, so its boxes land on the screen beside their anchors.
+    [Fact]
+    public void WelcomeBoxStandsOverItsPointer()
+    {
+        Run("map");
+        RectTransform box = (RectTransform)Object.FindObjectOfType<InfoTextElement>().transform;
+        Assert.Equal((0f, 800.0), (box.anchoredPosition.x, System.Math.Round(box.anchoredPosition.y)));
+    }
+
     [Fact]
     public void PreviewButtonsAndTriggers()
     {

@@ -76,6 +76,12 @@ public static class Host
             string note = Command(a);
             Player.Run(0.5f);
             EnterMap();
+            // the map's graph opens the starter pack offer it is sent, one at a time
+            if (PlayMakerFSM.BroadcastLog.Skip(theLogMark).Contains("ShowStarterPack") && GameObject.Find("StarterPack(Clone)") == null)
+            {
+                DoozyUI.UIManager.ShowNotification("StarterPack");
+                Player.Frame();
+            }
             return (note != null ? note + "\n" : string.Empty) + Screen();
         }
         catch (HostError e)
@@ -130,6 +136,9 @@ public static class Host
             case "screen": return null;
             case "map": LoadMap(); return null;
             case "back":
+                // leaving a finished game's results for the map is the interstitial's turn
+                if (Toolbox.Shared.User.activeGame != null && Toolbox.Shared.User.activeGame.GetComponentInChildren<LevelResultScreen>() != null)
+                    Toolbox.Shared.AdManager.ShowInterstitial();
                 CloseGame();
                 LoadMap();
                 return null;
@@ -147,6 +156,7 @@ public static class Host
                 StartLevel();
                 return null;
             case "versus": return Versus();
+            case "unlock": return Unlock();
             case "wallet":
                 return "tickets " + Toolbox.Shared.User.lockedPlayTickets + ", coins " + Toolbox.Shared.User.lockedGoldCoins;
             case "hint": GameButton("Buttons/Hint").OnPointerClick(null); return null;
@@ -266,6 +276,20 @@ public static class Host
         if (!Pay(s => Toolbox.Shared.User.PayToPlay(Settings.PlayTicketsForDifficulty((Difficulty)difficulty), s)))
             return "payment aborted";
         StartLevel();
+        return null;
+    }
+
+    // The locked month's unlock popup: its coins paid, the map shows the month's path and zooms in on it.
+    private static string Unlock()
+    {
+        if (theMap == null || Toolbox.Shared.ContentManager.Active.isUnlocked)
+            throw new HostError("no locked month on the map");
+        if (!Pay(s => Toolbox.Shared.User.PayToUnlock(Settings.UnlockCost[Toolbox.Shared.User.unlockWorldIndex], s)))
+            return "payment aborted";
+        Adventure map = theMap.GetComponent<Adventure>();
+        map.UnlockContent();
+        map.UnlockContentZoom();
+        Player.Run(3.5f);
         return null;
     }
 

@@ -1,7 +1,8 @@
 // Stands in for PlayMaker's PlayMakerFSM and Fsm: records the events an FSM gets, keeps its named variables,
-// maps events to methods through its `events` table ("Event=Method1,Method2") and runs FsmStateActions.
-// A table's "state:Name" puts the FSM in that state; an entry "Event@Name=..." acts only in it.
+// maps events to steps through its `events` table ("Event=Method1,Method2", see Step) and runs FsmStateActions.
+// A step "state:Name" puts the FSM in that state; an entry "Event@Name=..." acts only in it.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using HutongGames.PlayMaker;
 
@@ -49,6 +50,17 @@ public class PlayMakerFSM : MonoBehaviour
     public void SendEvent(string eventName)
     {
         ReceivedEvents.Add(eventName);
+        Act(eventName);
+    }
+
+    // The graph's start state: the table's "Start" entry.
+    void Start()
+    {
+        Act("Start");
+    }
+
+    private void Act(string eventName)
+    {
         if (events == null)
         {
             return;
@@ -61,22 +73,57 @@ public class PlayMakerFSM : MonoBehaviour
             {
                 continue;
             }
-            foreach (string method in entry.Substring(split + 1).Split(','))
+            foreach (string step in entry.Substring(split + 1).Split(','))
             {
-                if (method.Trim().StartsWith("state:"))
-                {
-                    ActiveStateName = method.Trim().Substring(6);
-                }
-                else if (method.Trim().StartsWith("run:"))
-                {
-                    RunAction(Bind(method.Trim().Substring(4)));
-                }
-                else if (method.Trim().Length > 0)
-                {
-                    gameObject.SendMessageUpwards(method.Trim());
-                }
+                Step(step.Trim());
             }
         }
+    }
+
+    // One step of a table entry: "state:Name", "run:Action", "Variable:=Target.Property", "Target.Method", or
+    // "Method" sent upwards from this object; a method gets this FSM as its argument.
+    private void Step(string step)
+    {
+        int dot = step.LastIndexOf('.');
+        if (step.StartsWith("state:"))
+        {
+            ActiveStateName = step.Substring(6);
+        }
+        else if (step.StartsWith("run:"))
+        {
+            RunAction(Bind(step.Substring(4)));
+        }
+        else if (step.Contains(":="))
+        {
+            string property = step.Substring(dot + 1);
+            int assign = step.IndexOf(":=");
+            object value = Target(step.Substring(assign + 2, dot - assign - 2)).GetComponents<Component>()
+                .Select(c => c.GetType().GetProperty(property)?.GetValue(c)).First(v => v != null);
+            if (value is System.Enum e)
+                FsmVariables.GetFsmEnum(step.Substring(0, assign)).Value = e;
+            else
+                FsmVariables.GetFsmObject(step.Substring(0, assign)).Value = value as Object;
+        }
+        else if (dot > 0)
+        {
+            Target(step.Substring(0, dot)).SendMessage(step.Substring(dot + 1), this);
+        }
+        else if (step.Length > 0)
+        {
+            gameObject.SendMessageUpwards(step, this);
+        }
+    }
+
+    // A step's target: a child at that path, else the object held in the FSM's object variable of that name.
+    private GameObject Target(string name)
+    {
+        Transform child = transform.Find(name);
+        if (child != null)
+        {
+            return child.gameObject;
+        }
+        Object held = FsmVariables.GetFsmObject(name).Value;
+        return held is Component c ? c.gameObject : held as GameObject;
     }
 
     // "Event=run:Action" in the table: the action's Fsm variable fields take this FSM's variables of the same

@@ -17,8 +17,8 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> theListeners = new List<Delegate>();
         public void RemoveAllListeners() { theListeners.Clear(); }
         internal List<T> Listeners<T>() { return theListeners.Cast<T>().ToList(); }
-        // Calls set in the editor (a prefab's [{"target": path, "method": name, "arg": path}]), sent as SendMessage.
-        internal readonly List<(GameObject target, string method, Object arg)> thePersistent = new List<(GameObject, string, Object)>();
+        // Calls set in the editor (a prefab's [{"target": path, "method": name, "arg": path or "string": text}]), sent as SendMessage.
+        internal readonly List<(GameObject target, string method, object arg)> thePersistent = new List<(GameObject, string, object)>();
         protected void InvokePersistent() { foreach (var c in thePersistent.ToList()) if (c.target) c.target.SendMessage(c.method, c.arg); }
     }
 

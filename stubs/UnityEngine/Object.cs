@@ -149,7 +149,7 @@ public class Object
         {
             result = Activator.CreateInstance(v.GetType());
             foreach (var c in ((Events.UnityEventBase)v).thePersistent)
-                ((Events.UnityEventBase)result).thePersistent.Add(((GameObject)(map.TryGetValue(c.target, out Object t) ? t : c.target), c.method, c.arg != null && map.TryGetValue(c.arg, out Object g) ? g : c.arg));
+                ((Events.UnityEventBase)result).thePersistent.Add(((GameObject)(map.TryGetValue(c.target, out Object t) ? t : c.target), c.method, c.arg is Object ao && map.TryGetValue(ao, out Object g) ? g : c.arg));
             return true;
         }
         if (v is Array a)

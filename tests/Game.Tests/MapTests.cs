@@ -125,21 +125,15 @@ public class MapTests : GameTest
     {
         T.ContentManager.ActivateMode(ContentMode.Premium);
         Run("map");
-        Adventure map = Object.FindObjectOfType<Adventure>();
         Assert.Equal(4.5f, CameraX, 3);
         Assert.Single(Line(W));
         Assert.All(W.buttons, b => Assert.Equal("Hide", Anim(b)));
-        PlayMakerFSM graph = new GameObject("Graph").AddComponent<PlayMakerFSM>();
-        T.User.PayToUnlock(Settings.UnlockCost[T.User.unlockWorldIndex], graph);
-        Assert.Contains("PaymentAborted", graph.ReceivedEvents);
-        T.User.AddGoldCoin(50);
-        T.User.PayToUnlock(Settings.UnlockCost[T.User.unlockWorldIndex], graph);
-        Assert.Contains("PaymentFinished", graph.ReceivedEvents);
-        Assert.Equal(0, T.User.goldCoins);
-        map.UnlockContent();
-        Assert.Equal("Hide", Anim(W.buttons[5]));
-        map.UnlockContentZoom();
-        Run("wait 4");
+        T.User.AddGoldCoin(20);
+        Assert.Contains("GoldCoinsAlert", Run("unlock"));
+        Assert.False(T.ContentManager.Active.isUnlocked);
+        T.User.AddGoldCoin(40);
+        Run("unlock");
+        Assert.Equal(10, T.User.goldCoins);
         Assert.All(W.buttons, b => Assert.Equal("Show", Anim(b)));
         Assert.Equal(7, Line(W).Length);
         Assert.Equal(new Vector3(0, 0, -10), Camera.main.transform.position);

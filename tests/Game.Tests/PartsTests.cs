@@ -86,7 +86,9 @@ public class PartsTests : GameTest, IDisposable
     public void LanguageSelectSwitchesStringsAndKeepsThem()
     {
         Run("open LanguageSelect");
-        Assert.Contains("RefreshLoca", Run("click de"));
+        string s = Run("click de");
+        Assert.Contains("RefreshLoca", s);
+        Assert.DoesNotContain("LanguageSelect", s);
         Assert.Equal("Schließe 3 Level ab", "achievement_finish_level".Localized("3"));
         Assert.Equal(SystemLanguage.German, Toolbox.Shared.User.Profile.language);
         Restart();
@@ -139,8 +141,8 @@ public class PartsTests : GameTest, IDisposable
             Player.Run(0.05f);
         }
         Assert.Equal(new object[] { 1, 2, 3 }, AndroidJavaObject.Vibrations.Select(c => c.args[0]));
-        AndroidJavaObject.Vibrations.Clear();
         Run("play 0 1");
+        AndroidJavaObject.Vibrations.Clear();
         int cell = Enumerable.Range(0, 4).First(i => !CurrentBoard.solution[i % 2, i / 2]);
         Run("hold " + cell % 2 + " " + cell / 2);
         Assert.Equal(V.Light, AndroidJavaObject.Vibrations.Single().args[0]);

@@ -54,9 +54,6 @@ public class StoreTests : GameTest, IDisposable
         Run("click " + item + "/Shop Item/Button");
         PlayMakerFSM fsm = Fsm("ShopPrefab");
         Assert.Contains("succesEvent", fsm.ReceivedEvents);
-        ShopItem shopItem = (ShopItem)fsm.FsmVariables.GetFsmObject("ShopItem").Value;
-        shopItem.OnPurchaseSuccess();
-        shopItem.ShowReward();
         ShopReward reward = UnityEngine.Object.FindObjectOfType<ShopReward>();
         Assert.NotNull(reward.container.Find(item + "(Clone)"));
         reward.OnHide();
@@ -116,11 +113,15 @@ public class StoreTests : GameTest, IDisposable
         Assert.Equal("Show", scroll.CloseButton.GetComponent<Animator>().lastTrigger);
     }
 
-    // The map offers the starter pack once a day, never to subscribers, and no more once one is bought.
+    // The map offers the starter pack once a day, never to subscribers, and no more once one is bought; unpaid, its price button fails.
     [Fact]
     public void StarterPack_OfferedOnceADayUntilBought()
     {
-        Assert.Contains("ShowStarterPack", Run("map"));
+        string s = Run("map");
+        Assert.Contains("ShowStarterPack", s);
+        Assert.Contains("StarterPack(Clone)/Item/Item1/Label: 30 play tickets", s);
+        Assert.Contains("Purchase failed", Run("click StarterPack(Clone)/Item/Price"));
+        Assert.Contains("tickets 5, coins 0", Run("wallet"));
         Assert.DoesNotContain("ShowStarterPack", Run("map"));
         PlayerPrefs.SetString("STARTER_PACK_LAST_SHOWN", "20000101");
         Assert.Contains("ShowStarterPack", Run("map"));
@@ -145,10 +146,8 @@ public class StoreTests : GameTest, IDisposable
     {
         InstalledDaysAgo(days);
         UnityEngine.Analytics.Analytics.SentEvents.Clear();
-        Run("open StarterPack");
+        string s = Run("open StarterPack");
         StarterPackItem item = UnityEngine.Object.FindObjectOfType<StarterPackItem>();
-        item.SetProductId();
-        string s = Run("screen");
         Assert.Contains("starter_pack_show_" + offer, UnityEngine.Analytics.Analytics.SentEvents.Select(e => e.Key));
         Assert.Equal("pluszle_starter_pack_" + offer, item.ProductId.ToString());
         Assert.Equal(firstLayout, item.config1.gameObject.activeSelf);
@@ -167,16 +166,10 @@ public class StoreTests : GameTest, IDisposable
         InstalledDaysAgo(days);
         StandInStore.CompletePurchases = true;
         Run("open StarterPack");
-        StarterPackItem item = UnityEngine.Object.FindObjectOfType<StarterPackItem>();
-        item.SetProductId();
-        PlayMakerFSM fsm = Fsm("StarterPack");
-        fsm.RunAction(new PurchaseProduct { productId = item.ProductId, succesEvent = FsmEvent.GetFsmEvent("ok"), errorEvent = FsmEvent.GetFsmEvent("fail") });
-        Assert.Equal("ok", fsm.ReceivedEvents.Last());
-        item.OnPurchaseSuccess();
-        item.ShowReward(fsm);
+        Run("click StarterPack(Clone)/Item/Price");
         ShopReward reward = UnityEngine.Object.FindObjectOfType<ShopReward>();
         Assert.NotNull(reward.container.Find(icon + "(Clone)"));
-        reward.OnHide();
+        Assert.DoesNotContain("StarterPack(Clone)", Run("click ShopReward(Clone)/CloseButton"));
         Assert.Equal(tickets, U.lockedPlayTickets);
         Assert.Equal(coins, U.lockedGoldCoins);
         Assert.Equal(noAds, U.hasNoAds);
@@ -200,6 +193,23 @@ public class StoreTests : GameTest, IDisposable
         U.SubscribeContent();
         Toolbox.Shared.AdManager.ShowRewardVideo();
         Assert.Equal(2, tickets.balance);
+    }
+
+    // Leaving a finished premium level's results for the map shows the interstitial, then not again within its intervals.
+    [Fact]
+    public void Interstitial_ShowsLeavingAFinishedLevel()
+    {
+        InstalledDaysAgo(2);
+        PremiumUnlocked();
+        for (int i = 0; i < 2; i++)
+        {
+            Run("play 0 1");
+            SolveBoard();
+            Run("wait 3");
+            PlayMakerFSM.BroadcastLog.Clear();
+            Run("back");
+            Assert.Equal(i == 0, PlayMakerFSM.BroadcastLog.Contains("InterstitialOpened"));
+        }
     }
 
     // Interstitials: not with no-ads, free content, a subscription, on the first day, or within the intervals.

@@ -118,7 +118,8 @@ public static class GameServer
         });
     }
 
-    // receipts: a JSON array of store receipts -> {"code": 0 valid, 1 no receipt data, 11 verification failed}
+    // receipts: a JSON array of store receipts -> {"code": 0 valid, 1 no receipt data, 11 verification failed};
+    // no store here takes payment, so only while a test has set the store paid is a well-formed receipt valid
     private static Response ValidateSubscription(Dictionary<string, string> f)
     {
         JsonArray receipts = null;
@@ -142,7 +143,7 @@ public static class GameServer
             if (string.IsNullOrEmpty(store) || string.IsNullOrEmpty(payload))
                 return Ok(new JsonObject { ["code"] = 11 });
         }
-        return Ok(new JsonObject { ["code"] = 0 });
+        return Ok(new JsonObject { ["code"] = UnityEngine.Purchasing.StandInStore.CompletePurchases ? 0 : 11 });
     }
 
     // round (wins so far in the run), lang -> {"m": {"r", "o": {"id", "n", "i", "l"}, "lvl", "t", "d", "b"}}
@@ -181,23 +182,27 @@ public static class GameServer
         return Ok(new JsonObject { ["win"] = time < opponentTime, ["round"] = round });
     }
 
-    // A random board: values 1..9, at least one kept cell in every row and column
+    // A random board: values 1..9, at least one kept cell in every row and column, and no other cells meeting its targets
     private static string MakeBoard(int cols, int rows)
     {
         var grid = new int[cols, rows];
         var keep = new bool[cols, rows];
-        for (int c = 0; c < cols; ++c)
+        do
+        {
+            for (int c = 0; c < cols; ++c)
+                for (int r = 0; r < rows; ++r)
+                {
+                    grid[c, r] = theRandom.Next(1, 10);
+                    keep[c, r] = theRandom.Next(2) == 0;
+                }
             for (int r = 0; r < rows; ++r)
-            {
-                grid[c, r] = theRandom.Next(1, 10);
-                keep[c, r] = theRandom.Next(2) == 0;
-            }
-        for (int r = 0; r < rows; ++r)
-            if (!Enumerable.Range(0, cols).Any(c => keep[c, r]))
-                keep[theRandom.Next(cols), r] = true;
-        for (int c = 0; c < cols; ++c)
-            if (!Enumerable.Range(0, rows).Any(r => keep[c, r]))
-                keep[c, theRandom.Next(rows)] = true;
+                if (!Enumerable.Range(0, cols).Any(c => keep[c, r]))
+                    keep[theRandom.Next(cols), r] = true;
+            for (int c = 0; c < cols; ++c)
+                if (!Enumerable.Range(0, rows).Any(r => keep[c, r]))
+                    keep[c, theRandom.Next(rows)] = true;
+        }
+        while (!HasOneSolution(grid, keep));
 
         var gridRows = new JsonArray();
         var solutionRows = new JsonArray();
@@ -217,6 +222,48 @@ public static class GameServer
             ["cols"] = cols, ["rows"] = rows, ["grid"] = gridRows, ["solution"] = solutionRows,
             ["rowTargets"] = true, ["colTargets"] = true
         }.ToJsonString();
+    }
+
+    private static bool HasOneSolution(int[,] grid, bool[,] keep)
+    {
+        int cols = grid.GetLength(0), rows = grid.GetLength(1);
+        int[] rowLeft = new int[rows], colLeft = new int[cols], rowRest = new int[rows], colRest = new int[cols];
+        for (int c = 0; c < cols; ++c)
+            for (int r = 0; r < rows; ++r)
+            {
+                rowRest[r] += grid[c, r];
+                colRest[c] += grid[c, r];
+                rowLeft[r] += keep[c, r] ? grid[c, r] : 0;
+                colLeft[c] += keep[c, r] ? grid[c, r] : 0;
+            }
+        int budget = 1000000;
+        return Solutions(grid, 0, rowLeft, colLeft, rowRest, colRest, ref budget) == 1 && budget > 0;
+    }
+
+    // Ways to decide the cells from this one on (counted up to 2), cell by cell: what each row and column still
+    // needs kept must lie between 0 and the sum of its undecided values.
+    private static int Solutions(int[,] grid, int cell, int[] rowLeft, int[] colLeft, int[] rowRest, int[] colRest, ref int budget)
+    {
+        int cols = grid.GetLength(0);
+        if (cell == grid.Length)
+            return 1;
+        if (--budget <= 0)
+            return 2;
+        int c = cell % cols, r = cell / cols, value = grid[c, r], found = 0;
+        rowRest[r] -= value;
+        colRest[c] -= value;
+        for (int kept = 0; kept <= value && found < 2; kept += value)
+        {
+            rowLeft[r] -= kept;
+            colLeft[c] -= kept;
+            if (rowLeft[r] >= 0 && colLeft[c] >= 0 && rowLeft[r] <= rowRest[r] && colLeft[c] <= colRest[c])
+                found += Solutions(grid, cell + 1, rowLeft, colLeft, rowRest, colRest, ref budget);
+            rowLeft[r] += kept;
+            colLeft[c] += kept;
+        }
+        rowRest[r] += value;
+        colRest[c] += value;
+        return found;
     }
 
     private static JsonObject Profile(string id, string name, int icon, string lang, string token)

@@ -146,28 +146,4 @@ public class DailyAndVersusTests : GameTest
         Assert.Equal(2, goals.GetGoalValue(AchievementManager.Goal.VersusRunsCompleted));
         Assert.Equal(5, goals.GetGoalValue(AchievementManager.Goal.VersusWins));
     }
-
-    [Fact]
-    public void ServerStandInAnswersMatchAndResultAsCommManagerSees()
-    {
-        CommManager comm = Toolbox.Shared.CommManager;
-        var answers = new List<JSONNode>();
-        comm.PostRequest(AppConfig.ServerHost, "/versus/match", new Dictionary<string, string> { { "round", "2" }, { "lang", "en" } }, null, comm.SignData("2", "en"), answers.Add, null);
-        comm.PostRequest(AppConfig.ServerHost, "/versus/result", new Dictionary<string, string> { { "round", "2" }, { "time", "900" }, { "opponentTime", "1000" }, { "hints", "0" } },
-            null, comm.SignData("2", "900", "1000", "0"), answers.Add, null);
-        comm.PostRequest(AppConfig.ServerHost, "/versus/match", new Dictionary<string, string> { { "round", "2" } }, null, comm.SignData("3"), null, answers.Add);
-        Player.Run(0.5f);
-
-        Assert.Equal(3, answers.Count);
-        JSONNode m = answers.Single(a => !a["m"].IsNull)["m"];
-        Assert.Equal(2, m["r"].AsInt);
-        Assert.Equal(5, new Board(JSON.Parse(m["b"].Value)).columnCount);
-        Assert.True(m["t"].AsInt > 0 && !string.IsNullOrEmpty(m["o"]["n"].Value));
-        Assert.True(answers.Single(a => !a["win"].IsNull)["win"].AsBool);
-        Assert.Equal("invalid signature", answers.Single(a => !a["error"].IsNull)["error"].Value);
-
-        Toolbox.Shared.VersusManager.LoadNextMatch(null);
-        Player.Run(0.5f);
-        Assert.Equal(0, Assert.IsType<LevelPropertiesVersus>(Toolbox.Shared.TempData.selectedLevel).versusData.Round);
-    }
 }

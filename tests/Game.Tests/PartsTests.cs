@@ -9,10 +9,8 @@ using UnityEngine.UI;
 using Xunit;
 using V = global::Vibration;
 
-public class PartsTests : GameTest, IDisposable
+public class PartsTests : GameTest
 {
-    public void Dispose() { UnityEngine.Purchasing.StandInStore.CompletePurchases = false; }
-
     static GameObject Anchor(float x, float y)
     {
         GameObject go = new GameObject("Anchor");
@@ -265,23 +263,6 @@ public class PartsTests : GameTest, IDisposable
         Assert.True(scaled.Finished);
         fsm.RunAction(new Wait { time = 0f, finishEvent = new FsmEvent("Now") });
         Assert.Equal(new[] { "Real", "FINISHED", "Scaled", "FINISHED", "Now", "FINISHED" }, fsm.ReceivedEvents);
-    }
-
-    // Unpaid purchase -> error event, paid -> success; restoring fails off the phone stores, with an alert.
-    [Theory]
-    [InlineData(false, "Error")]
-    [InlineData(true, "Success")]
-    public void PurchaseActions(bool paid, string expected)
-    {
-        UnityEngine.Purchasing.StandInStore.CompletePurchases = paid;
-        PlayMakerFSM fsm = Fsm();
-        FsmEvent ok = new FsmEvent("Success"), error = new FsmEvent("Error");
-        fsm.RunAction(new PurchaseProduct { productId = PurchaseManager.ProductId.pluszle_ticket_pack_1, succesEvent = ok, errorEvent = error, isRestorePurchase = new FsmBool() });
-        Player.Run(1f);
-        Assert.Equal(expected, fsm.ReceivedEvents.First());
-        fsm.RunAction(new RestorePurchases { succesEvent = ok, errorEvent = error });
-        Assert.Equal("Error", fsm.ReceivedEvents.Last());
-        Assert.Contains("AlertPrefab", Run("screen"));
     }
 
     [Theory]

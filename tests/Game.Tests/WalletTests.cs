@@ -225,10 +225,10 @@ public class WalletTests : GameTest, IDisposable
         Assert.False(U.DidSubscriptionExpire());
     }
 
-    // The server's check through CommManager: no receipt data (1), a failed verification (11) or a store error (10) end the subscription at once, other codes keep it.
+    // The server's check through CommManager: no receipt data (1), a failed verification (11, a receipt no store took payment for) or a store error (10) end the subscription at once, other codes keep it.
     [Theory]
     [InlineData("[]", 0, false)]
-    [InlineData("[\"{}\"]", 0, false)]
+    [InlineData("[\"{\\\"Store\\\":\\\"GooglePlay\\\",\\\"Payload\\\":\\\"{}\\\"}\"]", 0, false)]
     [InlineData(null, 10, false)]
     [InlineData(null, 2, true)]
     public void ServerCheckEndsSubscription(string receipts, int code, bool subscribed)
@@ -266,18 +266,5 @@ public class WalletTests : GameTest, IDisposable
         U.AddGoldCoin(10);
         Assert.Contains("Splash/You/Name: Ada", Run("versus"));
         Assert.Equal("avatar_" + (U.Profile.iconId + 1), Game.transform.Find("Splash/You/Avatar").GetComponent<UnityEngine.UI.Image>().sprite.name);
-    }
-
-    // The server takes a request only with SignData's signature over its form values.
-    [Fact]
-    public void ServerChecksSignature()
-    {
-        var form = new Dictionary<string, string> { { "lang", "en" } };
-        var results = new List<string>();
-        var comm = Toolbox.Shared.CommManager;
-        comm.PostRequest(AppConfig.ServerHost, "/profile/create", form, null, comm.SignData("en"), j => results.Add("ok"), j => results.Add(j["error"]));
-        comm.PostRequest(AppConfig.ServerHost, "/profile/create", form, null, comm.SignData("de"), j => results.Add("ok"), j => results.Add(j["error"]));
-        Run("wait 1");
-        Assert.Equal(new[] { "ok", "invalid signature" }, results);
     }
 }

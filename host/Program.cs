@@ -273,7 +273,7 @@ public static class Host
             return locked;
         Toolbox.Shared.TempData.selectedDiff = offered;
         Toolbox.Shared.TempData.assistMode = assist;
-        if (!Pay(s => Toolbox.Shared.User.PayToPlay(Settings.PlayTicketsForDifficulty((Difficulty)difficulty), s)))
+        if (!Pay(s => Toolbox.Shared.User.PayToPlay(Settings.PlayTicketsForDifficulty(offered), s)))
             return "payment aborted";
         StartLevel();
         return null;
@@ -391,9 +391,9 @@ public static class Host
         {
             button.OnPointerClick(null);
         }
-        else if (go.GetComponent<LevelButton>() != null && !(go.GetComponent<LevelButton>() is PreviewLevelButton) && Camera.main != null)
+        else if (go.GetComponent<LevelButton>() is LevelButton level && !(level is PreviewLevelButton) && Camera.main != null)
         {
-            return TouchLevel(go.GetComponent<LevelButton>());
+            return TouchLevel(level);
         }
         else if (go.GetComponent<Collider2D>() != null && Camera.main != null)
         {

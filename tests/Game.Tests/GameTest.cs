@@ -51,6 +51,14 @@ public abstract class GameTest
     // A level finished as a played one is recorded (a restart clears what the map would show of it).
     protected static void Finish(Content c, int level, Difficulty d, bool assist = false) => c.SetLevelRecord(level, d, assist, 1000, 0, 0, 0, 1, 0, 0);
 
+    // The free content's first levels finished on the easiest difficulty, as the next start finds them.
+    protected void FinishFreeLevels(int count)
+    {
+        for (int level = 0; level < count; level++)
+            Finish(Toolbox.Shared.ContentManager.Free, level, Difficulty.One);
+        Restart();
+    }
+
     protected BaseGame Game => Toolbox.Shared.User.activeGame;
 
     protected Board CurrentBoard => Get<Board>(Game, "theCurrentBoard");

@@ -31,9 +31,7 @@ public class MainLevelTests : GameTest
     [Fact]
     public void SolvedBoardLocksAndTheNextBoardComesInWithItsTipOnce()
     {
-        Finish(Toolbox.Shared.ContentManager.Free, 0, Difficulty.One);
-        Finish(Toolbox.Shared.ContentManager.Free, 1, Difficulty.One);
-        Restart();
+        FinishFreeLevels(2);
         Run("play 2 1");
         Board first = CurrentBoard;
         Assert.Contains("[9]*", SolveBoard());
@@ -84,9 +82,7 @@ public class MainLevelTests : GameTest
     [Fact]
     public void TotalsAndSumsShowOnTargetsUntilTheNextTouch()
     {
-        for (int level = 0; level < 7; level++) // the tutorial shows both buttons from then on
-            Finish(Toolbox.Shared.ContentManager.Free, level, Difficulty.One);
-        Restart();
+        FinishFreeLevels(7); // the tutorial shows both buttons from then on
         Run("play 0 1");
         Run("tap 0 0");
         string s = Run("totals");
@@ -165,9 +161,7 @@ public class MainLevelTests : GameTest
     [Fact]
     public void PausedGameResumesAfterANewStart()
     {
-        Finish(Toolbox.Shared.ContentManager.Free, 0, Difficulty.One);
-        Finish(Toolbox.Shared.ContentManager.Free, 1, Difficulty.One);
-        Restart();
+        FinishFreeLevels(2);
         Run("play 2 1 assist");
         SolveBoard();
         Run("wait 2");

@@ -44,9 +44,7 @@ public class MapTests : GameTest
     [Fact]
     public void LastLevelGoesToNextWorld()
     {
-        for (int i = 0; i < 8; i++)
-            Finish(T.ContentManager.Free, i, Difficulty.One);
-        Restart();
+        FinishFreeLevels(8);
         Run("play 8 1");
         SolveBoard();
         Run("wait 3");
@@ -59,12 +57,10 @@ public class MapTests : GameTest
     [Fact]
     public void SwitchingMonthAfterAPlayedLevel()
     {
-        for (int i = 0; i < 6; i++)
-            Finish(T.ContentManager.Free, i, Difficulty.One);
         T.ContentManager.ActivateMode(ContentMode.Premium);
         T.ContentManager.Active.Unlock();
         T.ContentManager.ActivateMode(ContentMode.Free);
-        Restart();
+        FinishFreeLevels(6);
         Run("play 6 1");
         Run("back");
         Assert.Contains("map: December 2026\n  level 1: Unlock", Run("click Next"));

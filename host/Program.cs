@@ -76,12 +76,7 @@ public static class Host
             string note = Command(a);
             Player.Run(0.5f);
             EnterMap();
-            // the map's graph opens the starter pack offer it is sent, one at a time
-            if (PlayMakerFSM.BroadcastLog.Skip(theLogMark).Contains("ShowStarterPack") && GameObject.Find("StarterPack(Clone)") == null)
-            {
-                DoozyUI.UIManager.ShowNotification("StarterPack");
-                Player.Frame();
-            }
+            OfferStarterPack();
             return (note != null ? note + "\n" : string.Empty) + Screen();
         }
         catch (HostError e)
@@ -179,6 +174,17 @@ public static class Host
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Adventure"));
         Player.Run(1.5f);
         EnterMap();
+        OfferStarterPack();
+    }
+
+    // the map's graph opens the starter pack offer it is sent, one at a time
+    private static void OfferStarterPack()
+    {
+        if (PlayMakerFSM.BroadcastLog.Skip(theLogMark).Contains("ShowStarterPack") && GameObject.Find("StarterPack(Clone)") == null)
+        {
+            DoozyUI.UIManager.ShowNotification("StarterPack");
+            Player.Frame();
+        }
     }
 
     // The map and the preview each take every "Path"-tagged object in the scene: one at a time.
@@ -406,13 +412,15 @@ public static class Host
         return null;
     }
 
-    // a touch on a level button: its graph selects the level only when unlocked, the map only while its buttons are on
+    // a touch on a level button: its graph selects the level only when unlocked, the map only while its buttons are on and no popup shows
     private static string TouchLevel(LevelButton button)
     {
         int selects = PlayMakerFSM.BroadcastLog.Count(e => e == LevelButton.EVENT_LEVEL_SELECT);
         Touch(button.gameObject);
         if (PlayMakerFSM.BroadcastLog.Count(e => e == LevelButton.EVENT_LEVEL_SELECT) > selects)
             return null;
+        if (Util.IsShowingNotification())
+            return "a popup is open: close it first";
         return "level " + (button.GetComponentInParent<World>().buttons.IndexOf(button) + 1) + " is locked";
     }
 

@@ -16,8 +16,9 @@ public class AchievementTests : GameTest
     public void PopupListsMonthAndClaimsCompletedAchievement()
     {
         Assert.DoesNotContain("AchievementInfoElement", Run("open AchievementsPopup"));
+        Run("click AchievementsPopup(Clone)/CloseButton");
         PremiumUnlocked();
-        Run("play 0 5");
+        Play("0 5");
         SolveBoard();
         Run("wait 8");
         Run("map");

@@ -6,8 +6,8 @@ public class BuildTests : GameTest
     [Fact]
     public void MainLevelOfFreeContentPlaysToSolved()
     {
-        Assert.Contains("level 1: Unlock", Run("map"));
-        string screen = Run("play 0 1");
+        Assert.Contains("level 1: Unlock", Map());
+        string screen = Play("0 1");
         Assert.IsType<MainGame>(Game);
         Assert.Contains(">", screen);
 

@@ -29,6 +29,21 @@ public abstract class GameTest
         return Host.Execute(command);
     }
 
+    // The map as the player finds it, the day's starter pack offer that it opens closed.
+    protected string Map()
+    {
+        string screen = Run("map");
+        return GameObject.Find("StarterPack(Clone)") == null ? screen : screen + Run("click StarterPack(Clone)/CloseButton");
+    }
+
+    // A level played from that map.
+    protected string Play(string level)
+    {
+        if (UnityEngine.Object.FindObjectOfType<Adventure>() == null)
+            Map();
+        return Run("play " + level);
+    }
+
     protected static T Get<T>(object target, string field)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)

@@ -10,7 +10,7 @@ public class MainLevelTests : GameTest
     [Fact] // level 1: 3 7 >10 / 1 4 >1 / >4 >7
     public void TapHoldAndTargetTapChangeCellsAndCountKeptMoves()
     {
-        Assert.Contains("TimerLabel: 00:00", Run("play 0 1"));
+        Assert.Contains("TimerLabel: 00:00", Play("0 1"));
         Run("tap 0 0");
         Assert.True(C(0, 0).isActive);
         Run("tap 0 0");
@@ -32,7 +32,7 @@ public class MainLevelTests : GameTest
     public void SolvedBoardLocksAndTheNextBoardComesInWithItsTipOnce()
     {
         FinishFreeLevels(2);
-        Run("play 2 1");
+        Play("2 1");
         Board first = CurrentBoard;
         Assert.Contains("[9]*", SolveBoard());
         Assert.False(C(2, 0).Toggle());
@@ -49,7 +49,7 @@ public class MainLevelTests : GameTest
     public void AssistLocksAMatchingLineAtOnce()
     {
         AndroidJavaObject.Vibrations.Clear();
-        Run("play 0 1 assist");
+        Play("0 1 assist");
         Toolbox.Shared.Audio.played.Clear();
         Run("tap 0 0");
         Assert.DoesNotContain("Solve", Toolbox.Shared.Audio.played);
@@ -66,7 +66,7 @@ public class MainLevelTests : GameTest
     public void HintRevealsAndLocksTheTappedCellUpToTheLimit()
     {
         PremiumUnlocked();
-        Assert.Contains("Hint/Label: 2", Run("play 0 1"));
+        Assert.Contains("Hint/Label: 2", Play("0 1"));
         Run("hint");
         Assert.Contains("Hint/Label: 1", Run("tap 1 0"));
         Assert.Equal(CurrentBoard.solution[1, 0], C(1, 0).isActive);
@@ -83,7 +83,7 @@ public class MainLevelTests : GameTest
     public void TotalsAndSumsShowOnTargetsUntilTheNextTouch()
     {
         FinishFreeLevels(7); // the tutorial shows both buttons from then on
-        Run("play 0 1");
+        Play("0 1");
         Run("tap 0 0");
         string s = Run("totals");
         Assert.Contains(">5", s);
@@ -100,7 +100,7 @@ public class MainLevelTests : GameTest
     [Fact]
     public void UndoStepsBackOneChangeAtATime()
     {
-        Run("play 0 1");
+        Play("0 1");
         Run("undo");
         Run("tap 0 0");
         Run("tap 2 0");
@@ -121,7 +121,7 @@ public class MainLevelTests : GameTest
     {
         GameServer.Log.Clear();
         PremiumUnlocked();
-        Run("play 0 1");
+        Play("0 1");
         Run("totals");
         Run("hold 1 0");
         SolveBoard();
@@ -147,7 +147,7 @@ public class MainLevelTests : GameTest
     [Fact]
     public void FinishedLevelIsKeptOnTheMapAndItsCoinReachesTheWallet()
     {
-        Run("play 0 2");
+        Play("0 2");
         SolveBoard();
         Run("wait 3");
         string map = Run("back");
@@ -162,7 +162,7 @@ public class MainLevelTests : GameTest
     public void PausedGameResumesAfterANewStart()
     {
         FinishFreeLevels(2);
-        Run("play 2 1 assist");
+        Play("2 1 assist");
         SolveBoard();
         Run("wait 2");
         Run("tap 0 0");
@@ -184,10 +184,10 @@ public class MainLevelTests : GameTest
     public void PremiumPlayWithTooFewTicketsDoesNotStart()
     {
         PremiumUnlocked();
-        Run("play 0 6");
+        Play("0 6");
         Run("back");
         Toolbox.Shared.Audio.played.Clear();
-        string s = Run("play 0 6");
+        string s = Play("0 6");
         Assert.Contains("payment aborted", s);
         Assert.Contains("PlayTicketsAlert", s);
         Assert.Contains("NoTickets", Toolbox.Shared.Audio.played);

@@ -29,7 +29,7 @@ public class MapTests : GameTest
     [Fact]
     public void BackFocusesUnlocksNextLevelAndFliesCoin()
     {
-        Run("play 0 1");
+        Play("0 1");
         SolveBoard();
         Run("wait 3");
         Assert.Equal(1, T.User.goldCoins - T.User.lockedGoldCoins);
@@ -45,7 +45,7 @@ public class MapTests : GameTest
     public void LastLevelGoesToNextWorld()
     {
         FinishFreeLevels(8);
-        Run("play 8 1");
+        Play("8 1");
         SolveBoard();
         Run("wait 3");
         string screen = Run("back");
@@ -61,10 +61,11 @@ public class MapTests : GameTest
         T.ContentManager.Active.Unlock();
         T.ContentManager.ActivateMode(ContentMode.Free);
         FinishFreeLevels(6);
-        Run("play 6 1");
+        Play("6 1");
         Run("back");
         Assert.Contains("map: December 2026\n  level 1: Unlock", Run("click Next"));
         Assert.Equal(0, CameraX, 3);
+        Run("click ShopReward(Clone)/CloseButton");
         Assert.Contains("map: Starter World", Run("click Previous"));
         Assert.Equal(10.8f, CameraX, 3);
     }
@@ -76,7 +77,7 @@ public class MapTests : GameTest
         Finish(T.ContentManager.Free, 0, Difficulty.Two);
         Finish(T.ContentManager.Free, 1, Difficulty.One);
         Restart();
-        Run("map");
+        Map();
         Assert.Contains("LevelSelect", Run("click Level2"));
         Assert.Equal(1, Selected);
         Adventure map = Object.FindObjectOfType<Adventure>();
@@ -96,24 +97,41 @@ public class MapTests : GameTest
     [Fact]
     public void LockedLevelsAndMonthsStartNothing()
     {
-        Run("map");
-        Assert.Contains("level 5 is locked", Run("play 4 1"));
+        Map();
+        Assert.Contains("level 5 is locked", Play("4 1"));
         Assert.Contains("level 5 is locked", Run("click Level5"));
         Assert.DoesNotContain(LevelButton.EVENT_LEVEL_SELECT, PlayMakerFSM.BroadcastLog);
-        Assert.Contains("no difficulty 9", Run("play 0 9"));
+        Assert.Contains("no difficulty 9", Play("0 9"));
         Assert.Contains("no difficulty 9", Run("daily memory 9"));
-        Run("play 0 1");
+        Play("0 1");
         Assert.Contains("no Hint button", Run("hint"));
         Assert.Equal(0, Game.hintsUsed);
         Run("back");
         Run("click Next");
-        Assert.Contains("level 1 is locked", Run("play 0 1"));
+        Assert.Contains("level 1 is locked", Play("0 1"));
         Assert.Null(Game);
         Assert.Equal(5, T.User.playTickets);
         T.ContentManager.Active.Unlock();
         Run("map");
-        Run("play 0 1");
+        Run("click ShopReward(Clone)/CloseButton");
+        Play("0 1");
         Assert.Equal((4, Difficulty.One), (T.User.playTickets - 10, Game.levelProperties.difficulty));
+    }
+
+    // A popup the player closes keeps the map from taps, swipes and its month buttons until its close button.
+    [Fact]
+    public void OpenPopupKeepsTheMapStill()
+    {
+        Map();
+        Run("open UINotification/ShopPrefab");
+        Assert.Contains("a popup is open", Play("0 1"));
+        Run("swipe left");
+        Assert.Contains("map: Starter World", Run("click Next"));
+        Assert.Equal(0f, CameraX, 3);
+        Assert.DoesNotContain(LevelButton.EVENT_LEVEL_SELECT, PlayMakerFSM.BroadcastLog);
+        Run("click ShopPrefab(Clone)/Side Scroll/CloseButton");
+        Assert.DoesNotContain("ShopPrefab", Play("0 1"));
+        Assert.NotNull(Game);
     }
 
     [Fact]
@@ -133,6 +151,8 @@ public class MapTests : GameTest
         Assert.All(W.buttons, b => Assert.Equal("Show", Anim(b)));
         Assert.Equal(7, Line(W).Length);
         Assert.Equal(new Vector3(0, 0, -10), Camera.main.transform.position);
+        Run("click ShopReward(Clone)/CloseButton");
+        Run("click StarterPack(Clone)/CloseButton");
         Assert.Contains("map: Starter World", Run("click Previous"));
         Assert.Contains("map: December 2026", Run("click Next"));
     }
@@ -306,7 +326,7 @@ public class MapTests : GameTest
     [Fact]
     public void SwiperBoundsAndSavedDrag()
     {
-        Run("map");
+        Map();
         Assert.DoesNotContain("LevelSelect", Run("swipe left"));
         Assert.Equal(1.7f, CameraX, 2);
         Run("swipe right");

@@ -46,7 +46,7 @@ public class PartsTests : GameTest
         Player.Run(1.5f);
         Assert.True(closed == 1 && box == null);
 
-        Assert.Contains("Tap a cell", Run("play 0 1"));
+        Assert.Contains("Tap a cell", Play("0 1"));
         InfoText.HideAll();
         Player.Run(1f);
         Cell cell = Game.transform.Find("Board").GetComponentsInChildren<Cell>().First(c => !c.isTarget);
@@ -139,7 +139,7 @@ public class PartsTests : GameTest
             Player.Run(0.05f);
         }
         Assert.Equal(new object[] { 1, 2, 3 }, AndroidJavaObject.Vibrations.Select(c => c.args[0]));
-        Run("play 0 1");
+        Play("0 1");
         AndroidJavaObject.Vibrations.Clear();
         int cell = Enumerable.Range(0, 4).First(i => !CurrentBoard.solution[i % 2, i / 2]);
         Run("hold " + cell % 2 + " " + cell / 2);
@@ -166,7 +166,7 @@ public class PartsTests : GameTest
     public void HintDecorationFramesBoardAndFades()
     {
         PremiumUnlocked();
-        Run("play 0 1");
+        Play("0 1");
         HintDecoration deco = ((ExtendedGame)Game).hintDecoration;
         Run("hint");
         Player.Run(0.1f);

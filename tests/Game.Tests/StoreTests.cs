@@ -203,7 +203,7 @@ public class StoreTests : GameTest, IDisposable
         PremiumUnlocked();
         for (int i = 0; i < 2; i++)
         {
-            Run("play 0 1");
+            Play("0 1");
             SolveBoard();
             Run("wait 3");
             PlayMakerFSM.BroadcastLog.Clear();

@@ -12,7 +12,7 @@ public class WalletTests : GameTest, IDisposable
 
     public void Dispose() { StandInStore.CompletePurchases = false; }
 
-    void Premium() { PremiumUnlocked(); Run("map"); }
+    void Premium() { PremiumUnlocked(); Map(); }
 
     PlayMakerFSM Pay(Action<PlayMakerFSM> payment)
     {
@@ -31,13 +31,13 @@ public class WalletTests : GameTest, IDisposable
     {
         Assert.Contains("tickets 5, coins 0", Run("wallet"));
         Premium();
-        Run("play 0 1");
+        Play("0 1");
         Assert.Equal(4, U.playTickets);
         Assert.True(U.hasFreeTicketWaiting);
-        Run("play 0 6");
+        Play("0 6");
         Assert.Equal(1, U.playTickets);
         Assert.Equal(3, Settings.PlayTicketsForDifficulty(Difficulty.Six));
-        string screen = Run("play 0 4");
+        string screen = Play("0 4");
         Assert.Contains("payment aborted", screen);
         Assert.Contains("PlayTicketsAlert", screen);
         Assert.Contains("NoTickets", Toolbox.Shared.Audio.played);
@@ -49,7 +49,7 @@ public class WalletTests : GameTest, IDisposable
     public void FreeTicketTimerTopsUpAfterInterval()
     {
         Premium();
-        Run("play 0 6");
+        Play("0 6");
         Run("wait 1");
         Assert.Equal(2, U.playTickets);
         Assert.InRange(U.behavior.secondsUntilNextFreePlayTicket, 1790, 1800);
@@ -64,7 +64,7 @@ public class WalletTests : GameTest, IDisposable
     public void ExpiredTimerAtStartShowsTicketReward()
     {
         Premium();
-        Run("play 0 6");
+        Play("0 6");
         PlayerPrefs.SetString("BEHAVIOR_FREE_TICKET_TIMER", DateTime.UtcNow.AddHours(-1).Ticks.ToString());
         Restart();
         string screen = Run("screen");
@@ -93,8 +93,8 @@ public class WalletTests : GameTest, IDisposable
     [Fact]
     public void SolvedLevelEarnsCoinShownAfterFly()
     {
-        Run("map");
-        Run("play 0 1");
+        Map();
+        Play("0 1");
         SolveBoard();
         Run("wait 3");
         Assert.Equal(1, U.goldCoins);
@@ -147,7 +147,7 @@ public class WalletTests : GameTest, IDisposable
         U.PurchasedNoAds();
         Toolbox.Shared.TempData.selectedDiff = Difficulty.Three;
         Premium();
-        Run("play 0 2 assist");
+        Play("0 2 assist");
         sent.Clear();
         Restart();
         Assert.Equal(2, sent.Count(e => e.Key == "wallet_size"));
@@ -175,8 +175,8 @@ public class WalletTests : GameTest, IDisposable
     [Fact]
     public void OldDataMigratesCoinsFromRecords()
     {
-        Run("map");
-        Run("play 0 1");
+        Map();
+        Play("0 1");
         SolveBoard();
         Run("wait 3");
         U.AddGoldCoin(5);
@@ -199,7 +199,7 @@ public class WalletTests : GameTest, IDisposable
         Assert.Equal(ContentSubscriptionState.ServerVerified, Get<ContentSubscriptionState>(U, "theContentSubState"));
         Assert.True(U.hasNoAds);
         Premium();
-        Run("play 0 6");
+        Play("0 6");
         Assert.Equal(-1, U.playTickets);
         Assert.False(U.hasFreeTicketWaiting);
     }

@@ -76,7 +76,6 @@ public static class Host
             string note = Command(a);
             Player.Run(0.5f);
             EnterMap();
-            OfferStarterPack();
             return (note != null ? note + "\n" : string.Empty) + Screen();
         }
         catch (HostError e)
@@ -174,17 +173,6 @@ public static class Host
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Adventure"));
         Player.Run(1.5f);
         EnterMap();
-        OfferStarterPack();
-    }
-
-    // the map's graph opens the starter pack offer it is sent, one at a time
-    private static void OfferStarterPack()
-    {
-        if (PlayMakerFSM.BroadcastLog.Skip(theLogMark).Contains("ShowStarterPack") && GameObject.Find("StarterPack(Clone)") == null)
-        {
-            DoozyUI.UIManager.ShowNotification("StarterPack");
-            Player.Frame();
-        }
     }
 
     // The map and the preview each take every "Path"-tagged object in the scene: one at a time.
@@ -213,7 +201,8 @@ public static class Host
     }
 
     // What the map's graph does when a map opens (also one its next/previous button loads): a locked
-    // content hides its path; else the enter animation (coins, then the next level or world), then the info message.
+    // content hides its path; else the enter animation (coins, then the next level or world), then the info message;
+    // then the starter pack offer it was sent, one at a time.
     private static void EnterMap()
     {
         Adventure map;
@@ -237,6 +226,11 @@ public static class Host
                 map.UnblockUI();
             }
             map.ShowInfoMessageIfApplicable();
+        }
+        if (PlayMakerFSM.BroadcastLog.Skip(theLogMark).Contains("ShowStarterPack") && GameObject.Find("StarterPack(Clone)") == null)
+        {
+            DoozyUI.UIManager.ShowNotification("StarterPack");
+            Player.Frame();
         }
     }
 

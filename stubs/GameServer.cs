@@ -101,11 +101,11 @@ public static class GameServer
         return Ok(new JsonObject { ["p"] = Profile(id, name, icon, lang, token) });
     }
 
-    // date, content, level, difficulty, time, moves, minmoves, excludes, hints, retries, first, expert
+    // date (seconds since 1970), content, level, difficulty, time, moves, minmoves, excludes, hints, retries, first, expert
     private static Response GameResult(Dictionary<string, string> f)
     {
         int level, difficulty, time, moves, minMoves, excludes, hints, retries, first, expert;
-        if (!f.ContainsKey("date") || !f.ContainsKey("content") ||
+        if (!double.TryParse(f.GetValueOrDefault("date"), NumberStyles.Float, CultureInfo.InvariantCulture, out _) || !f.ContainsKey("content") ||
             !TryInt(f, "level", out level) || !TryInt(f, "difficulty", out difficulty) || !TryInt(f, "time", out time) ||
             !TryInt(f, "moves", out moves) || !TryInt(f, "minmoves", out minMoves) || !TryInt(f, "excludes", out excludes) ||
             !TryInt(f, "hints", out hints) || !TryInt(f, "retries", out retries) || !TryInt(f, "first", out first) ||

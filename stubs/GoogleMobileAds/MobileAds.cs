@@ -1,4 +1,4 @@
-// Stands in for the Google Mobile Ads SDK (GoogleMobileAds.Api): ads load at once and show at once;
+// Stands in for the Google Mobile Ads SDK (GoogleMobileAds.Api): ads load at once (an interstitial fails while a test sets NoFill) and show at once;
 // a rewarded video pays its ad unit's reward.
 using System;
 using UnityEngine;
@@ -105,8 +105,16 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdClosed;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 
+        // Set by tests only: the ad network has no interstitial to fill a request with.
+        public static bool NoFill;
+
         public void LoadAd(AdRequest request)
         {
+            if (NoFill)
+            {
+                OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" });
+                return;
+            }
             theLoaded = true;
             OnAdLoaded?.Invoke(this, EventArgs.Empty);
         }

@@ -1,5 +1,6 @@
 // Stands in for iTween: each tween is an iTween component on its target, run over the frames
-// (time, delay, ease, ignoretimescale) and calling its onstart/onupdate/oncomplete methods by name.
+// (time, delay, ease, ignoretimescale) and calling its onstart/onupdate/oncomplete methods by name;
+// a ValueTo whose from and to differ in type is refused, as iTween does.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -49,6 +50,11 @@ public class iTween : MonoBehaviour
 
     public static void ValueTo(GameObject target, Hashtable args)
     {
+        if (args["from"]?.GetType() != args["to"]?.GetType())
+        {
+            Debug.LogError("iTween: ValueTo() 'from' and 'to' values must be of the same type.");
+            return;
+        }
         Launch(target, args, "value");
     }
 

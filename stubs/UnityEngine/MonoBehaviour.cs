@@ -76,6 +76,7 @@ public class MonoBehaviour : Behaviour
     public void StopCoroutine(IEnumerator routine) { Player.StopCoroutines(c => c.theOwner == this && c.theRoutine == routine); }
     public void StopCoroutine(Coroutine routine) { Player.StopCoroutines(c => c == routine); }
     public void StopCoroutine(string methodName) { Player.StopCoroutines(c => c.theOwner == this && c.theMethod == methodName); }
+    public void StopAllCoroutines() { Player.StopCoroutines(c => c.theOwner == this); }
 
     public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0f); }
     public void InvokeRepeating(string methodName, float time, float repeatRate)

@@ -147,6 +147,9 @@ public class AdManager : MonoBehaviour {
 
     private void HandleOnInterstitialFailedToLoad(object sender, AdFailedToLoadEventArgs failInfo) {
         Debug.Log("[AdManager] Interstitial failed to load: " + failInfo.Message);
+
+        theInterstitial.Destroy();
+        theInterstitial = null;
     }
 
     private void HandleOnInterstitialOpened(object sender, EventArgs args) {

@@ -212,7 +212,7 @@ public class StoreTests : GameTest, IDisposable
         }
     }
 
-    // Interstitials: not with no-ads, free content, a subscription, on the first day, or within the intervals.
+    // Interstitials: not with no-ads, free content, a subscription, on the first day, or within the intervals; one that failed to load is asked for again.
     [Theory]
     [InlineData("", true)]
     [InlineData("noads", false)]
@@ -221,14 +221,16 @@ public class StoreTests : GameTest, IDisposable
     [InlineData("firstday", false)]
     [InlineData("shown", false)]
     [InlineData("turns", true)]
+    [InlineData("nofill", true)]
     public void Interstitial_FollowsTheRules(string setup, bool shown)
     {
-        AdManager ads = Toolbox.Shared.AdManager;
         InstalledDaysAgo(setup == "firstday" ? 0.5 : 2);
         Toolbox.Shared.ContentManager.ActivateMode(setup == "free" ? ContentMode.Free : ContentMode.Premium);
+        if (setup == "nofill") { GoogleMobileAds.Api.InterstitialAd.NoFill = true; Restart(); GoogleMobileAds.Api.InterstitialAd.NoFill = false; }
+        AdManager ads = Toolbox.Shared.AdManager;
         if (setup == "noads") U.PurchasedNoAds();
         if (setup == "sub") U.SubscribeContent();
-        if (setup == "shown" || setup == "turns") ads.ShowInterstitial();
+        if (setup == "shown" || setup == "turns" || setup == "nofill") ads.ShowInterstitial();
         if (setup == "turns") Toolbox.Shared.TempData.levelsPlayed += 3;
         PlayMakerFSM.BroadcastLog.Clear();
         ads.ShowInterstitial();

@@ -360,27 +360,24 @@ public class Adventure : AdventurePath
 
 		foreach (Difficulty difficulty in difficulties)
 		{
-			if (difficulty != Difficulty.One)
+			int selectedIndex = FindNextPlayableLevel(difficulty);
+			if (selectedIndex >= 0)
 			{
-				int selectedIndex = FindNextPlayableLevel(difficulty);
-				if (selectedIndex >= 0)
-				{
-					Toolbox.Shared.TempData.selectedDiff = difficulty;
+				Toolbox.Shared.TempData.selectedDiff = difficulty;
 
-					float moveToPos = buttonPositions[selectedIndex];
-					theSwiper.DisableButtons();
-					theSwiper.OnUIBlocked();
-					theSwiper.MoveToPosition(moveToPos, true, 0f, () => {
-					});
+				float moveToPos = buttonPositions[selectedIndex];
+				theSwiper.DisableButtons();
+				theSwiper.OnUIBlocked();
+				theSwiper.MoveToPosition(moveToPos, true, 0f, () => {
+				});
 
-					Toolbox.Shared.DelayedCallScaled(1.5f, () => {
-						theSwiper.EnableButtons();
-						theSwiper.OnUIUnblocked();
-						buttons[selectedIndex].SelectButton(false);
-					});
+				Toolbox.Shared.DelayedCallScaled(1.5f, () => {
+					theSwiper.EnableButtons();
+					theSwiper.OnUIUnblocked();
+					buttons[selectedIndex].SelectButton(false);
+				});
 
-					break;
-				}
+				break;
 			}
 		}
 	}

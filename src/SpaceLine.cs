@@ -105,7 +105,7 @@ public class SpaceLine : MonoBehaviour {
 
 				float actualSegmentLength = 0;
 				float p = stepSize;
-				// Walks the span in stepSize steps and adds a point each time the accumulated
+				// Walks the span in stepSize steps, the last one ending at 1, and adds a point each time the accumulated
 				// length reaches the target; the remainder carries over to keep the spacing even.
 				while (p <= 1) 
 				{
@@ -118,7 +118,7 @@ public class SpaceLine : MonoBehaviour {
 					}
 
 					currentPoint = newPoint;
-					p += stepSize;
+					p = (p < 1 && !Mathf.Approximately(p, 1)) ? Mathf.Min(p + stepSize, 1) : p + stepSize;
 				}
 
 				// If the last point lies within half a target length of the one before, that
@@ -216,6 +216,8 @@ public class SpaceLine : MonoBehaviour {
 			mesh.SetUVs(0, uvs);
 		}
 
+		if (hasMesh)
+			Destroy(component.sharedMesh);
 		component.mesh = mesh;
 	}
 
@@ -234,7 +236,7 @@ public class SpaceLine : MonoBehaviour {
             distance += (newPoint - previousPoint).magnitude;
 
             previousPoint = newPoint;
-            p += stepSize;
+            p = (p < 1 && !Mathf.Approximately(p, 1)) ? Mathf.Min(p + stepSize, 1) : p + stepSize;
         }
 
         return distance;

@@ -147,6 +147,7 @@ public class World : MonoBehaviour {
 		}
 		
 		this.theShowPathHop = index;
+		this.StopAllCoroutines();
 		this.StartCoroutine(this.ShowPathStepCoroutine(0.2f));
 	}
 
@@ -154,10 +155,11 @@ public class World : MonoBehaviour {
 	/// Hides the path.
 	/// </summary>
 	public void HidePath() {
-        if (this.theShowPathHop == 0 && this.hasPreviousButton) {
+        this.StopAllCoroutines();
+        if (this.hasPreviousButton) {
             this.PreviousButton.GetComponent<Animator>().Play("Hide");
         }
-        if (this.theShowPathHop == this.theButtons.Count && this.hasNextButton) {
+        if (this.theShowPathHop > this.theButtons.Count && this.hasNextButton) {
             this.NextButton.GetComponent<Animator>().Play("Hide");
         }
         // Zero hops leaves a single point at the origin.

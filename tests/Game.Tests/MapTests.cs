@@ -84,6 +84,12 @@ public class MapTests : GameTest
         T.TempData.selectedLevel = null;
         map.GoToNextPlayableLevel();
         Run("wait 2");
+        Assert.Equal((Difficulty.One, 2), (T.TempData.selectedDiff, Selected));
+        Assert.Equal(3.6f, CameraX, 3);
+        for (int level = 2; level < 9; level++)
+            Finish(T.ContentManager.Free, level, Difficulty.One);
+        map.GoToNextPlayableLevel();
+        Run("wait 2");
         Assert.Equal(Difficulty.Two, T.TempData.selectedDiff);
         Assert.Equal(1, Selected);
         Assert.Equal(1.8f, CameraX, 3);
@@ -229,6 +235,7 @@ public class MapTests : GameTest
         man.cordYPosition = 1.5f;
         Player.Frame();
         Assert.NotSame(before, cord.sharedMesh);
+        Assert.True(before == null);
         Assert.Equal(1.5f, man.animatedCord.points[0].y);
         Assert.Equal(0.05f, (cord.sharedMesh.vertices[0] - new Vector3(0, 1.5f, 0)).magnitude, 4);
     }
@@ -250,6 +257,9 @@ public class MapTests : GameTest
         Assert.Equal(type == SpaceLineType.Segmented ? mesh.vertices.Length : 0, mesh.uv.Length);
         Assert.All(mesh.vertices, v => Assert.Equal(1f, Mathf.Abs(v.y), 3));
         Assert.Equal(6f, mesh.vertices.Max(v => v.x), 3);
+        line.stepSize = 0.3f;
+        line.Rebuild();
+        Assert.Equal(6f, line.GetComponent<MeshFilter>().sharedMesh.vertices.Max(v => v.x), 3);
         line.points = new[] { Vector3.zero };
         line.Rebuild();
         Assert.Null(line.GetComponent<MeshFilter>().sharedMesh);
@@ -300,6 +310,25 @@ public class MapTests : GameTest
         Run("wait 2");
         Assert.All(world.buttons, b => Assert.Equal("Show", Anim(b)));
         Assert.Equal(7, Line(world).Length);
+    }
+
+    // Hiding the path hides the ends that the show showed, and stops a show still running.
+    [Fact]
+    public void HidePathHidesEndsAndStopsTheShow()
+    {
+        T.ContentManager.ActivateMode(ContentMode.Premium);
+        Run("map");
+        World world = W;
+        world.NextButton.gameObject.SetActive(true);
+        world.ShowPath(0f);
+        Run("wait 2");
+        world.HidePath();
+        Assert.Equal(("Hide", "Hide"), (world.PreviousButton.GetComponent<Animator>().lastState, world.NextButton.GetComponent<Animator>().lastState));
+        world.ShowPath(0f);
+        world.HidePath();
+        Run("wait 2");
+        Assert.All(world.buttons, b => Assert.Equal("Hide", Anim(b)));
+        Assert.Single(Line(world));
     }
 
     [Fact]

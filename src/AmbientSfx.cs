@@ -96,8 +96,8 @@ public class AmbientSfx
 					StopLoop();
 					theCurrentLoopSfx = theConfig.loopSfx;
 					theLoopClipId = Toolbox.Shared.Audio.Play(theCurrentLoopSfx.name);
-					FadeIn();
 				}
+				FadeIn();
 				break;
 			case State.FadeIn:
 				float fadeInPercent = Mathf.Min((Time.unscaledTime - theFadeStartTime) / AmbientSfx.FadeInDuration, 1f);

@@ -133,8 +133,8 @@ public class InfoTextElement : MonoBehaviour
             theIsClosing = true;
             InfoText.Hide(this);
             iTween.ValueTo(gameObject, iTween.Hash(
-                "from", 1.0,
-                "to", 0,
+                "from", 1.0f,
+                "to", 0f,
                 "time", 0.45f,
                 "ignoretimescale", true,
                 "easeType", iTween.EaseType.easeInCubic,

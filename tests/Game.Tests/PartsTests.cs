@@ -96,7 +96,7 @@ public class PartsTests : GameTest
         Assert.Equal("January", "month_jan".Localized());
     }
 
-    // Ambient loop fades in, random sounds every 4-6 s, fades out; sound off silences and mutes ads.
+    // Ambient loop fades in, random sounds every 4-6 s, fades out, fades back in when started again; sound off silences and mutes ads.
     [Fact]
     public void SoundAndAmbient()
     {
@@ -110,7 +110,11 @@ public class PartsTests : GameTest
         audio.StopAmbient();
         Player.Run(1f);
         Assert.InRange(audio.ambientVolume, -40f, -30f);
+        audio.StartAmbient(1);
         Player.Run(1.1f);
+        Assert.Equal(-20f, audio.ambientVolume);
+        audio.StopAmbient();
+        Player.Run(2.1f);
         Assert.Equal(-50f, audio.ambientVolume);
         Assert.Empty(audio.playing);
         audio.PlayRandom(new[] { "A", "B" });

@@ -242,26 +242,26 @@ public class MainGame : ExtendedGame
             while (!Undo())
             {
             }
+        }
 
-            if (levelProperties.assistModeEnabled)
+        if (levelProperties.assistModeEnabled)
+        {
+            for (int row = 0; row < theRows; row++)
             {
-                for (int row = 0; row < theRows; row++)
+                for (int column = 0; column < theColumns; column++)
                 {
-                    for (int column = 0; column < theColumns; column++)
-                    {
-                        LockLinesIfSolved(column, row);
-                    }
-                }
-
-                if (IsBoardSolved())
-                {
-                    OnBoardSolved();
+                    LockLinesIfSolved(column, row);
                 }
             }
-            else
+
+            if (IsBoardSolved())
             {
-                CheckSolution(0, 0);
+                OnBoardSolved();
             }
+        }
+        else
+        {
+            CheckSolution(0, 0);
         }
     }
 
@@ -420,7 +420,7 @@ public class MainGame : ExtendedGame
 
     protected override void SubmitResult()
     {
-        string date = (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds.ToString();
+        string date = (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds.ToString(CultureInfo.InvariantCulture);
         string content = Toolbox.Shared.ContentManager.Active.id;
         string level = properties.levelId.ToString(CultureInfo.InvariantCulture);
         string difficulty = ((int)properties.difficulty).ToString();

@@ -690,6 +690,7 @@ public class User : MonoBehaviour
         if (PayGoldCoins(cost, "unlock_" + Toolbox.Shared.ContentManager.Active.id))
         {
             theUnlockWorldIndex = Mathf.Min(theUnlockWorldIndex + 1, Settings.UnlockCost.Length - 1);
+            StoreUser();
             Toolbox.Shared.ContentManager.Active.Unlock();
             sender.SendEvent("PaymentFinished");
         }

@@ -168,7 +168,7 @@ public class UserProfile
 
         var profile = new JSONObject();
         profile.Add("id", new JSONString(id));
-        profile.Add("name", new JSONString(name));
+        profile.Add("name", new JSONString(theName));
         profile.Add("icon", new JSONNumber(iconId));
         profile.Add("token", new JSONString(token));
 

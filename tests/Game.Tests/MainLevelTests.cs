@@ -116,7 +116,7 @@ public class MainLevelTests : GameTest
         Assert.True(C(0, 0).isIdle);
     }
 
-    [Fact] // a premium level, so the rank against AppConfig's averages shows
+    [Fact] // a premium level, so the rank against AppConfig's averages shows; finished where a comma is the decimal separator
     public void FinishedLevelShowsResultsSwipesAndSendsASignedResult()
     {
         GameServer.Log.Clear();
@@ -124,8 +124,11 @@ public class MainLevelTests : GameTest
         Play("0 1");
         Run("totals");
         Run("hold 1 0");
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("") { NumberFormat = { NumberDecimalSeparator = "," } };
         SolveBoard();
         string s = Run("wait 0.5");
+        System.Globalization.CultureInfo.CurrentCulture = culture;
         Assert.Contains("Well done!", s);
         Assert.Contains("MovesTop: <u>9</u>", s);
         Assert.Contains("MovesBottom: 9", s);

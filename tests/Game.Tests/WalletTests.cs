@@ -242,7 +242,7 @@ public class WalletTests : GameTest, IDisposable
         Assert.Equal(subscribed, U.hasContentSubscription);
     }
 
-    // Entering premium content registers the profile at the server, kept and updated; default names are localized; the view shows it.
+    // Entering premium content registers the profile at the server, kept and updated; default names are localized and not kept as a name; the view shows it.
     [Fact]
     public void ProfileRegistersUpdatesAndShows()
     {
@@ -266,5 +266,8 @@ public class WalletTests : GameTest, IDisposable
         U.AddGoldCoin(10);
         Assert.Contains("Splash/You/Name: Ada", Run("versus"));
         Assert.Equal("avatar_" + (U.Profile.iconId + 1), Game.transform.Find("Splash/You/Avatar").GetComponent<UnityEngine.UI.Image>().sprite.name);
+        U.Profile.SetName("");
+        Restart();
+        Assert.False(U.Profile.hasCustomName);
     }
 }

@@ -36,7 +36,7 @@ namespace HutongGames.PlayMaker.Actions
 			GameObject go = Fsm.GetOwnerDefaultTarget(gameObject);
 			// The component is looked up once here and reused on every later frame, not fetched
 			// again.
-			meshproScript = go.GetComponent<TextMeshPro>();
+			meshproScript = go != null ? go.GetComponent<TextMeshPro>() : null;
 
 			// With everyFrame off, the color is set once and the action finishes; with it on,
 			// OnUpdate sets it each frame and the action never finishes by itself.

@@ -22,7 +22,7 @@ public class AmbientSfx
 	private float theNextRandomTime = 0f;
 
 	private float theFadeStartTime = 0f;
-	private float theFadeStartVolume = -50f;
+	private float theFadeStartVolume = VolumeSilent;
 
 	private int theLoopClipId = -1; // unique ID to our instance of the clip sound
 

@@ -101,7 +101,7 @@ public class ExtendedGame : BaseGame {
 
             Toolbox.Shared.Audio.PlayRandom(TAP_SOUNDS);
 
-            Toolbox.Shared.Vibration.Vibrate(1);
+            Toolbox.Shared.Vibration.Vibrate(Vibration.Light);
         }
     }
 

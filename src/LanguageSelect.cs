@@ -4,7 +4,7 @@ public class LanguageSelect : MonoBehaviour
 {
     private void Start()
     {
-        Toolbox.Shared.Vibration.Vibrate(1);
+        Toolbox.Shared.Vibration.Vibrate(Vibration.Light);
     }
 
     public void SelectLanguage(GameObject sender)

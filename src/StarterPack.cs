@@ -15,6 +15,6 @@ public class StarterPack : MonoBehaviour {
 		}
 
 		// The device vibrates each time the offer opens.
-		Toolbox.Shared.Vibration.Vibrate(2);
+		Toolbox.Shared.Vibration.Vibrate(Vibration.Medium);
 	}
 }

@@ -137,9 +137,9 @@ namespace SimpleJSON
 
 		public override void Serialize (System.IO.BinaryWriter aWriter)
 		{
-			// Written as tag 2, then the count, then key and value pairs; reading must follow the
+			// Written as the Object tag, then the count, then key and value pairs; reading must follow the
 			// same order.
-			aWriter.Write((byte)2);
+			aWriter.Write((byte)JSONNodeType.Object);
 			aWriter.Write(m_Dict.Count);
 			foreach (string key in m_Dict.Keys)
 			{

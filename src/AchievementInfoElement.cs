@@ -28,7 +28,7 @@ public class AchievementInfoElement : MonoBehaviour
         else if (anAchievement.IsCompleted) {
             fsm.SendEvent("Complete");
 
-            gameObject.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(this.Claim);
+            gameObject.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(Claim);
         } else
             fsm.SendEvent("Lock");
     }

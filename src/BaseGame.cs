@@ -389,7 +389,7 @@ public class BaseGame : MonoBehaviour
         // corner bottom right
         if (boardData.hasRowTargets && boardData.hasColumnTargets)
         {
-            theCornerCell = Instantiate(theCellCornerPrefab, theBoardTransform) as GameObject;
+            theCornerCell = Instantiate(theCellCornerPrefab, theBoardTransform);
             Vector3 pos = new Vector3(theColumns / 2f, -theRows / 2f, 0);
             theCornerCell.transform.localPosition = pos;
 
@@ -422,7 +422,7 @@ public class BaseGame : MonoBehaviour
         float centerHOffset = theCurrentBoard.hasRowTargets ? theColumns / 2f : (theColumns - 1) / 2f;
         float centerVOffset = theCurrentBoard.hasColumnTargets ? theRows / 2f : (theRows - 1) / 2f;
 
-        GameObject cellObject = Instantiate(isTarget ? theCellTargetPrefab : theCellPrefab, theBoardTransform) as GameObject;
+        GameObject cellObject = Instantiate(isTarget ? theCellTargetPrefab : theCellPrefab, theBoardTransform);
         Vector3 pos = new Vector3(col - centerHOffset, centerVOffset - row, 0);
         cellObject.transform.localPosition = pos;
 
@@ -614,7 +614,7 @@ public class BaseGame : MonoBehaviour
     {
         float s = 1 / theBoardTransform.localScale.x;   // isolate the board scale of parent so the tap cell looks proper
 
-        GameObject go = Instantiate(theCellTapPrefab, theBoardTransform) as GameObject;
+        GameObject go = Instantiate(theCellTapPrefab, theBoardTransform);
         go.transform.position = position;
         go.transform.localScale = new Vector3(s, s, s);
     }
@@ -972,7 +972,7 @@ public class BaseGame : MonoBehaviour
         }
 
         RectTransform rt = transform as RectTransform;
-        GameObject screen = Instantiate(theResultInterface, rt) as GameObject;
+        GameObject screen = Instantiate(theResultInterface, rt);
         screen.GetComponent<RectTransform>().sizeDelta = new Vector2(rt.sizeDelta.x, 0);
         SpriteRenderer renderer = screen.GetComponent<SpriteRenderer>();
         renderer.size = new Vector3(rt.sizeDelta.x, renderer.size.y);

@@ -106,7 +106,7 @@ public class ExtendedGame : BaseGame {
     }
 
     public void OnHint() {
-        if(this.theHintButton.GetComponent<ToggleButton>().isOn) {
+        if(theHintButton.GetComponent<ToggleButton>().isOn) {
             ActivateHintState();
         } else {
             DeactivateHintState();

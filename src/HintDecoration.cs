@@ -34,10 +34,10 @@ public class HintDecoration : MonoBehaviour
         bottom.localScale = top.localScale = new Vector3(width, top.localScale.y, 1);
         right.localScale = left.localScale = new Vector3(height, left.localScale.y, 1);
 
-        top.transform.localPosition = new Vector3(width / 2, 0, 0);
-        bottom.transform.localPosition = new Vector3(width / 2, -height, 0);
-        left.transform.localPosition = new Vector3(0, -height / 2, 0);
-        right.transform.localPosition = new Vector3(width, -height / 2, 0);
+        top.localPosition = new Vector3(width / 2, 0, 0);
+        bottom.localPosition = new Vector3(width / 2, -height, 0);
+        left.localPosition = new Vector3(0, -height / 2, 0);
+        right.localPosition = new Vector3(width, -height / 2, 0);
 
         horizontalMaterial.SetTextureScale("_MainTex", new Vector2(width / top.localScale.y / 2, 0));
         verticalMaterial.SetTextureScale("_MainTex", new Vector2(height / top.localScale.y / 2, 0));

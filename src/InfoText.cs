@@ -89,8 +89,7 @@ public static class InfoText
     private static Vector2 GetUIPosition(GameObject anchor)
     {
         GameObject doozyUI = GameObject.Find("DoozyUI");
-        var vec = doozyUI.GetComponent<Canvas>().WorldToCanvas(anchor);
-        return vec;
+        return doozyUI.GetComponent<Canvas>().WorldToCanvas(anchor);
     }
     #endregion
 }

@@ -67,7 +67,7 @@ public class InfoTextElement : MonoBehaviour
             pointer.SetActive(true);
         }
 
-        var bounds = this.transform.parent.GetComponent<RectTransform>(); 
+        var bounds = transform.parent.GetComponent<RectTransform>(); 
         float x0Pos = bounds.sizeDelta.x;
 
         var margin = 15;
@@ -180,7 +180,7 @@ public class InfoTextElement : MonoBehaviour
         {
             theCloseCallback();
         }
-        Destroy(this.gameObject);
+        Destroy(gameObject);
     }
 
     #endregion

@@ -37,7 +37,7 @@ public class LevelButtonVisual : MonoBehaviour
         Camera c = camera.GetComponent<Camera>();
         Canvas canvas = doozyUI.GetComponent<Canvas>();
 
-        Vector3 coinPosition = c.WorldToViewportPoint(difficulty.transform.position);
+        Vector3 coinPosition = c.WorldToViewportPoint(difficulty.position);
         GameObject coin = CoinFly.Spawn();
         coin.GetComponent<RectTransform>().anchoredPosition = new Vector2((coinPosition.x - 0.5f) * canvas.pixelRect.width / canvas.scaleFactor, (coinPosition.y - 0.5f) * canvas.pixelRect.height / canvas.scaleFactor);
         coin.GetComponent<CoinFly>().Init(-45, 90, 35, sequenceId);

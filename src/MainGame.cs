@@ -277,7 +277,7 @@ public class MainGame : ExtendedGame
         {
             int highestLevel = Toolbox.Shared.ContentManager.Active.highestLevel;
 
-            switch ((levelProperties as LevelPropertiesMain).levelId)
+            switch (properties.levelId)
             {
                 // MainGameLevel 1
                 case 0:

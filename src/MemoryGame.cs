@@ -1,7 +1,6 @@
 using DoozyUI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 
 public class MemoryGame : BaseGame
 {
@@ -114,7 +113,7 @@ public class MemoryGame : BaseGame
             for (int i = 0; i < theColumns; i++)
             {
                 theGridCells[i, j].GetComponent<Cell>().FadeOutEvent.RemoveAllListeners();
-                theGridCells[i, j].GetComponent<Cell>().FadeOutEvent.AddListener(new UnityAction(OnCellLabelFadeOut));
+                theGridCells[i, j].GetComponent<Cell>().FadeOutEvent.AddListener(OnCellLabelFadeOut);
             }
         }
 

@@ -45,7 +45,7 @@ public class ShopReward : MonoBehaviour
         if (!string.IsNullOrEmpty(rewardPrefabName)) {
             theCallback = callback;
             GameObject iconPrefab = Resources.Load<GameObject>("Shop/RewardIcons/" + rewardPrefabName);
-            GameObject theIcon = Instantiate(iconPrefab, container) as GameObject;
+            GameObject theIcon = Instantiate(iconPrefab, container);
             var titles   = theIcon.transform.FindChildren("Title");
             var subTitle = theIcon.transform.FindChildren("Label");
             var amounts  = theIcon.transform.FindChildren("Amount");

@@ -27,8 +27,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
                 //dont destroy this
                 DontDestroyOnLoad(gameObject);
                 //Configure the instance name
-                T me = Shared;
-                me.name = "(singleton) " + typeof(T);
+                Shared.name = "(singleton) " + typeof(T);
             } else {
                 //destroy this.
                 Destroy(gameObject);

@@ -251,10 +251,9 @@ public class SpaceLine : MonoBehaviour {
         float t01 = t / duration;
         float t02 = t01 * t01;
         float t03 = t02 * t01;
-        var point = previous * (-0.5f * t03 + 1.0f * t02 - 0.5f * t01 + 0.0f) +
+        return previous * (-0.5f * t03 + 1.0f * t02 - 0.5f * t01 + 0.0f) +
 					start * (1.5f * t03 + -2.5f * t02 + 0.0f * t01 + 1.0f) +
 					end * (-1.5f * t03 + 2.0f * t02 + 0.5f * t01 + 0.0f) +
 					next * (0.5f * t03 - 0.5f * t02 + 0.0f * t01 + 0.0f);
-		return point;
 	}
 }

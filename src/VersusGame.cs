@@ -70,8 +70,8 @@ public class VersusGame : ExtendedGame
             progressRect.sizeDelta = new Vector2(board.columnCount * minCellSize, 0);
         }
 
-        var uiRect = theInterfaceTransform.GetComponent<SpriteRenderer>();
-        theSplashBackground.size = new Vector2(uiRect.size.x, uiRect.size.y);
+        var interfaceSprite = theInterfaceTransform.GetComponent<SpriteRenderer>();
+        theSplashBackground.size = interfaceSprite.size;
     }
 
     protected override void BoardDidAppear()

@@ -37,10 +37,10 @@ namespace HutongGames.PlayMaker.Actions
 				// root.
 				if (par != null)
 				{
-					instObject = GameObject.Instantiate(go, par.transform) as GameObject;
+					instObject = GameObject.Instantiate(go, par.transform);
 				}
 				else {
-					instObject = GameObject.Instantiate(go) as GameObject;
+					instObject = GameObject.Instantiate(go);
 				}
 
 				storeObject.Value = instObject;

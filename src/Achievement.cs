@@ -5,15 +5,15 @@ public class Achievement {
     public readonly AchievementGroup Group;
     public readonly AchievementDescriptor Info;
     
-    public Achievement(AchievementGroup aParent, AchievementDescriptor aDescriptor, JSONObject info = null) {
+    public Achievement(AchievementGroup aParent, AchievementDescriptor aDescriptor, JSONObject aState = null) {
         Group = aParent;
         Info = aDescriptor;
         IsClaimed = false;
         IsCompleted = false;
         
-        if (info != null && !info.IsNull) {
-            IsClaimed = info["cl"].AsBool;
-            IsCompleted = info["co"].AsBool;
+        if (aState != null && !aState.IsNull) {
+            IsClaimed = aState["cl"].AsBool;
+            IsCompleted = aState["co"].AsBool;
         }
     }
 

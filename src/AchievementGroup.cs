@@ -6,7 +6,7 @@ public class AchievementGroup {
     private Dictionary<AchievementManager.Goal, int> theWorldGoals;
     private Dictionary<AchievementManager.Goal, int> theLevelGoals;
 
-    public AchievementGroup(int aYear, int aMonth, List<AchievementDescriptor> theDescriptors) {
+    public AchievementGroup(int aYear, int aMonth, List<AchievementDescriptor> aDescriptorList) {
         Year = aYear;
         Month = aMonth;
         
@@ -35,7 +35,7 @@ public class AchievementGroup {
         var jsonState = Util.StringToJSON(PlayerPrefs.GetString(PlayerPrefsKeys.GetAchievementProgressKey(Year.ToString() + Month.ToString())));
 
         // Initialize states of the achievements
-        foreach (var achievementDescriptor in theDescriptors) {
+        foreach (var achievementDescriptor in aDescriptorList) {
             var achievementsJson = !jsonState.IsNull ? jsonState["a"].AsObject : null;
             var achievementJson = achievementsJson != null && !achievementsJson.IsNull ? achievementsJson[achievementDescriptor.AchievementId.ToString()].AsObject : null;
             var achievement = new Achievement(this, achievementDescriptor, achievementJson);

@@ -12,13 +12,13 @@ public class AchievementTrigger {
     }
 
     public bool Compare(AchievementGroup aGroup) {
-        int before = aGroup.GetGoalValue(Target);
-        if (before != AchievementGroup.DEFAULT_GOAL_VALUE) {
+        int goalValue = aGroup.GetGoalValue(Target);
+        if (goalValue != AchievementGroup.DEFAULT_GOAL_VALUE) {
             switch (CompareMethod) {
-                case Comparator.EqualOrGreater: return (before >= Threshold); 
-                case Comparator.Equal: return (before == Threshold); 
-                case Comparator.EqualOrLess: return (before <= Threshold); 
-                case Comparator.Less: return (before < Threshold); 
+                case Comparator.EqualOrGreater: return (goalValue >= Threshold); 
+                case Comparator.Equal: return (goalValue == Threshold); 
+                case Comparator.EqualOrLess: return (goalValue <= Threshold); 
+                case Comparator.Less: return (goalValue < Threshold); 
             }
         }
         return false;

@@ -269,8 +269,8 @@ public class Adventure : AdventurePath
 				}
 				else
 				{
-					bool finishedFullLaps			= !Toolbox.Shared.User.hasContentSubscription && !freeContent.hasFinishedLastLevel;
-					bool shouldShowBackToTutorial	= finishedFullLaps && PlayerPrefs.GetInt("INFO_SEEN_BACK_TO_TUTORIAL", 0) == 0;
+					bool hasUnfinishedFreeContent	= !Toolbox.Shared.User.hasContentSubscription && !freeContent.hasFinishedLastLevel;
+					bool shouldShowBackToTutorial	= hasUnfinishedFreeContent && PlayerPrefs.GetInt("INFO_SEEN_BACK_TO_TUTORIAL", 0) == 0;
 					PlayerPrefs.SetInt("INFO_SEEN_BACK_TO_TUTORIAL", 1);
 
 					if (shouldShowBackToTutorial)

@@ -48,8 +48,8 @@ public class ExtendedGame : BaseGame {
         base.InitProgress();
 
         theHintsLimit = 0;
-        foreach(Board theBoard in theAllBoardData) {
-            theHintsLimit += (int)Math.Ceiling(theBoard.columnCount * theBoard.rowCount * 0.1);
+        foreach(Board board in theAllBoardData) {
+            theHintsLimit += (int)Math.Ceiling(board.columnCount * board.rowCount * 0.1);
         }
     }
 

@@ -55,17 +55,17 @@ public static class Extensions
 
     public static void SetTMPComponentText(this GameObject o, string label)
     {
-        TMPro.TextMeshProUGUI component = o.GetComponent<TMPro.TextMeshProUGUI>();
-        if (component != null)
+        TMPro.TextMeshProUGUI uiText = o.GetComponent<TMPro.TextMeshProUGUI>();
+        if (uiText != null)
         {
-            component.SetText(label);
+            uiText.SetText(label);
         }
         else
         {
-            TMPro.TextMeshPro component2 = o.GetComponent<TMPro.TextMeshPro>();
-            if (component2 != null)
+            TMPro.TextMeshPro worldText = o.GetComponent<TMPro.TextMeshPro>();
+            if (worldText != null)
             {
-                component2.SetText(label);
+                worldText.SetText(label);
             }
             else
             {
@@ -77,17 +77,17 @@ public static class Extensions
 
     public static void SetTMPComponentColor(this GameObject o, Color color)
     {
-        TMPro.TextMeshProUGUI component = o.GetComponent<TMPro.TextMeshProUGUI>();
-        if (component != null)
+        TMPro.TextMeshProUGUI uiText = o.GetComponent<TMPro.TextMeshProUGUI>();
+        if (uiText != null)
         {
-            component.color = color;
+            uiText.color = color;
         }
         else
         {
-            TMPro.TextMeshPro component2 = o.GetComponent<TMPro.TextMeshPro>();
-            if (component2 != null)
+            TMPro.TextMeshPro worldText = o.GetComponent<TMPro.TextMeshPro>();
+            if (worldText != null)
             {
-                component2.color = color;
+                worldText.color = color;
             }
         }
     }
@@ -96,20 +96,20 @@ public static class Extensions
 
     public static List<Transform> FindChildren(this Transform o, string name)
     {
-        List<Transform> temp = new List<Transform>();
+        List<Transform> found = new List<Transform>();
         for(int i=0; i<o.childCount; i++)
         {
             Transform child = o.GetChild(i);
             if (child.name == name)
             {
-                temp.Add(child);
+                found.Add(child);
             }
             else
             {
-                temp.AddRange(FindChildren(child, name));
+                found.AddRange(FindChildren(child, name));
             }
         }
-        return temp;
+        return found;
     }
 
 

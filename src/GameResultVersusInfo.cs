@@ -49,11 +49,11 @@ public class GameResultVersusInfo : GameResultInfo
 
     private void SetBackgroundWidth()
     {
-        GameObject backgroundO = transform.Find("Background").gameObject;
-        if (backgroundO != null)
+        GameObject background = transform.Find("Background").gameObject;
+        if (background != null)
         {
             SpriteRenderer bg = transform.parent.GetComponent<SpriteRenderer>();
-            SpriteRenderer sr = backgroundO.GetComponent<SpriteRenderer>();
+            SpriteRenderer sr = background.GetComponent<SpriteRenderer>();
             sr.size = new Vector2(bg.size.x, sr.size.y);
             float catScale = 0.75f + Mathf.Clamp((bg.size.x - 4.5f) / (7.8f - 4.5f), 0, 1) * 0.1f;
             player.localScale = new Vector3(catScale, catScale, catScale);

@@ -20,11 +20,11 @@ public class HintDecoration : MonoBehaviour
     {
         gameObject.SetActive(true);
 
-        float offsetY = top.localScale.y / 2;
-        topLeft.x -= offsetY;
-        topLeft.y += offsetY;
-        bottomRight.x += offsetY;
-        bottomRight.y -= offsetY;
+        float halfThickness = top.localScale.y / 2;
+        topLeft.x -= halfThickness;
+        topLeft.y += halfThickness;
+        bottomRight.x += halfThickness;
+        bottomRight.y -= halfThickness;
 
         transform.position = topLeft;
 

@@ -56,9 +56,9 @@ public static class InfoText
         eventData.position = touchPosition;
         List<RaycastResult> results = new List<RaycastResult>();
 
-        foreach (GameObject theBoxe in theBoxes)
+        foreach (GameObject box in theBoxes)
         {
-            GraphicRaycaster graphicRaycaster = theBoxe.GetComponent<GraphicRaycaster>();
+            GraphicRaycaster graphicRaycaster = box.GetComponent<GraphicRaycaster>();
             if(graphicRaycaster != null && graphicRaycaster.enabled)
             {
                 graphicRaycaster.Raycast(eventData, results);

@@ -31,10 +31,10 @@ public class InfoTextElement : MonoBehaviour
 
         float textHeightFixedSize = label.rectTransform.sizeDelta.y;
         // Find the fixed width and dunamic height size
-        float textHeightPrefferedSize = label.GetPreferredValues(text, label.rectTransform.sizeDelta.x, float.PositiveInfinity).y;
+        float textHeightPreferredSize = label.GetPreferredValues(text, label.rectTransform.sizeDelta.x, float.PositiveInfinity).y;
         theFinalSize = theTransform.sizeDelta;
 
-        float textHeightOffset = textHeightPrefferedSize - textHeightFixedSize;
+        float textHeightOffset = textHeightPreferredSize - textHeightFixedSize;
         if (textHeightOffset > 0)
         {
             float bottomMargin = 10.0f;
@@ -67,28 +67,28 @@ public class InfoTextElement : MonoBehaviour
             pointer.SetActive(true);
         }
 
-        var bounds = transform.parent.GetComponent<RectTransform>(); 
-        float x0Pos = bounds.sizeDelta.x;
+        var parentRect = transform.parent.GetComponent<RectTransform>(); 
+        float parentWidth = parentRect.sizeDelta.x;
 
         var margin = 15;
-        var xBounds = (x0Pos - theFinalSize.x) /2 - margin;
-        float xSBounds = -xBounds;
+        var maxX = (parentWidth - theFinalSize.x) /2 - margin;
+        float minX = -maxX;
 
-        float center = 0;
-        Vector2 pointPos = pointer.GetComponent<RectTransform>().anchoredPosition;
-        if (position.x < xSBounds)
+        float pointerShift = 0;
+        Vector2 pointerPosition = pointer.GetComponent<RectTransform>().anchoredPosition;
+        if (position.x < minX)
         {
-            center = xSBounds - position.x;
-            position.x = xSBounds;
+            pointerShift = minX - position.x;
+            position.x = minX;
         }
-        else if(position.x > xBounds)
+        else if(position.x > maxX)
         {
-            center = xBounds - position.x;
-            position.x = xBounds;
+            pointerShift = maxX - position.x;
+            position.x = maxX;
         }
 
-        pointPos.x -= center;
-        pointer.GetComponent<RectTransform>().anchoredPosition = pointPos;
+        pointerPosition.x -= pointerShift;
+        pointer.GetComponent<RectTransform>().anchoredPosition = pointerPosition;
 
         // Set position and animate
         theTransform.anchoredPosition3D = position;

@@ -33,11 +33,11 @@ public class LevelButtonVisual : MonoBehaviour
     public void SpawnGoldCoin(int sequenceId = 0)
     {
         GameObject doozyUI = GameObject.Find("DoozyUI");
-        GameObject camera = GameObject.FindWithTag("MainCamera");
-        Camera c = camera.GetComponent<Camera>();
+        GameObject cameraObject = GameObject.FindWithTag("MainCamera");
+        Camera camera = cameraObject.GetComponent<Camera>();
         Canvas canvas = doozyUI.GetComponent<Canvas>();
 
-        Vector3 coinPosition = c.WorldToViewportPoint(difficulty.position);
+        Vector3 coinPosition = camera.WorldToViewportPoint(difficulty.position);
         GameObject coin = CoinFly.Spawn();
         coin.GetComponent<RectTransform>().anchoredPosition = new Vector2((coinPosition.x - 0.5f) * canvas.pixelRect.width / canvas.scaleFactor, (coinPosition.y - 0.5f) * canvas.pixelRect.height / canvas.scaleFactor);
         coin.GetComponent<CoinFly>().Init(-45, 90, 35, sequenceId);

@@ -45,10 +45,10 @@ public class ShopReward : MonoBehaviour
         if (!string.IsNullOrEmpty(rewardPrefabName)) {
             theCallback = callback;
             GameObject iconPrefab = Resources.Load<GameObject>("Shop/RewardIcons/" + rewardPrefabName);
-            GameObject theIcon = Instantiate(iconPrefab, container);
-            var titles   = theIcon.transform.FindChildren("Title");
-            var subTitle = theIcon.transform.FindChildren("Label");
-            var amounts  = theIcon.transform.FindChildren("Amount");
+            GameObject icon = Instantiate(iconPrefab, container);
+            var titles   = icon.transform.FindChildren("Title");
+            var subTitle = icon.transform.FindChildren("Label");
+            var amounts  = icon.transform.FindChildren("Amount");
             if (titles.Count > 0)   titles[0].GetComponent<TextMeshProUGUI>().SetText(title);
             if (!string.IsNullOrEmpty(text) && subTitle.Count > 0) subTitle[0].GetComponent<TextMeshProUGUI>().SetText(text);
             if (amounts.Count > 0)  amounts[0].GetComponent<TextMeshProUGUI>().SetText(amount.ToString());

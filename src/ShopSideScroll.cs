@@ -20,7 +20,7 @@ public class ShopSideScroll : MonoBehaviour
 
     public SubscriptionDetails SubscriptionDetails;
     
-    float theScrollSpeed = 0.65f;
+    float theScrollDuration = 0.65f;
 
     void Awake() {
         CloseButton.GetComponent<Animator>().Play("Visible");
@@ -95,8 +95,8 @@ public class ShopSideScroll : MonoBehaviour
         var blockLayer = CreateBlockLayer();
 
         // Tween the change to the new values
-        rectTransform.DOAnchorMin(anchorMin, theScrollSpeed).SetEase(Ease.OutExpo);
-        rectTransform.DOAnchorMax(anchorMax, theScrollSpeed).SetEase(Ease.OutExpo).OnComplete(delegate {
+        rectTransform.DOAnchorMin(anchorMin, theScrollDuration).SetEase(Ease.OutExpo);
+        rectTransform.DOAnchorMax(anchorMax, theScrollDuration).SetEase(Ease.OutExpo).OnComplete(delegate {
             Destroy(blockLayer);
         });
 

@@ -148,10 +148,10 @@ public class User : MonoBehaviour
 
     public string GetFormattedSecondsLeftForFreeTicket()
     {
-        var sec = theBehavior.secondsUntilNextFreePlayTicket * 1000;
-        var ts = System.TimeSpan.FromSeconds(sec / 1000f);
+        var ms = theBehavior.secondsUntilNextFreePlayTicket * 1000;
+        var ts = System.TimeSpan.FromSeconds(ms / 1000f);
         
-        if (sec < 3600000)
+        if (ms < 3600000)
         {
             // MM:SS
             return string.Format("{0:D2}:{1:D2}", ts.Minutes, ts.Seconds);
@@ -566,12 +566,12 @@ public class User : MonoBehaviour
 
 	public void UnhidePlayTicket(int amount = 9999999)
 	{
-		var updateCoinUI = thePlayTickets.balance != thePlayTickets.lockedBalance;
+		var updateTicketUI = thePlayTickets.balance != thePlayTickets.lockedBalance;
 
 		thePlayTickets.Unhide(amount);
             
 		// Only broadcast if something has visibly changed
-		if (updateCoinUI)
+		if (updateTicketUI)
 		{
             PlayMakerFSM.BroadcastEvent("PlayTicketsUpdate");
 

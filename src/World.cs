@@ -128,13 +128,13 @@ public class World : MonoBehaviour {
 			}
 		}
 		
-		var forwardhop = index;
+		var nearestIndex = index;
 		
 		// Steps back over earlier levels within 8 units of the nearest one, so they are revealed
 		// by the animation instead of at once. For example, with positions 0, 6, 12 and the camera
 		// at 12, index goes from 2 to 1 and stops at 0, which is 12 away.
 		for(var i = index - 1; i >= 0; i--) {
-			if(Mathf.Abs(this.theButtonPositions[forwardhop] - this.theButtonPositions[i]) > 8) {
+			if(Mathf.Abs(this.theButtonPositions[nearestIndex] - this.theButtonPositions[i]) > 8) {
 				break;
 			} else {
 				index--;

@@ -42,9 +42,9 @@ namespace HutongGames.PlayMaker.Actions
 			// woken.
 			if (bodies != null)
 			{
-				foreach (Rigidbody x in bodies)
+				foreach (Rigidbody body in bodies)
 				{
-					x.WakeUp();
+					body.WakeUp();
 				}
 			}
 		}

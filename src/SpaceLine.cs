@@ -118,7 +118,7 @@ public class SpaceLine : MonoBehaviour {
 					}
 
 					currentPoint = newPoint;
-					p = (p < 1 && !Mathf.Approximately(p, 1)) ? Mathf.Min(p + stepSize, 1) : p + stepSize;
+					p = NextStep(p);
 				}
 
 				// If the last point lies within half a target length of the one before, that
@@ -236,10 +236,16 @@ public class SpaceLine : MonoBehaviour {
             distance += (newPoint - previousPoint).magnitude;
 
             previousPoint = newPoint;
-            p = (p < 1 && !Mathf.Approximately(p, 1)) ? Mathf.Min(p + stepSize, 1) : p + stepSize;
+            p = NextStep(p);
         }
 
         return distance;
+	}
+
+	// The next sample along a span: stepSize further, the last one ending at exactly 1; past 1 the walk ends.
+	private float NextStep(float p)
+	{
+		return (p < 1 && !Mathf.Approximately(p, 1)) ? Mathf.Min(p + stepSize, 1) : p + stepSize;
 	}
 
 	/// <summary>
